@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no state or members yet.
+/// </summary>
+public class MapLevelsModel {
+	public MapLevelsModel() {
+		
+	}
+}
