@@ -912,9 +912,9 @@ public class ArtefactView : BallView
 	{
 		if(m_deleteTime < 0.0f && m_model.deleted && m_model.collected)
 		{
-			// In training, a piece holding all colours sends a copy to every other open target;
+			// In Survival, a piece holding all colours sends a copy to every other open target;
 			// index 0 is left to the piece itself.
-			if(m_model.hasAllColorTypes && m_gameController.boardData.kind == GameKind.Training)
+			if(m_model.hasAllColorTypes && m_gameController.boardData.kind == GameKind.Survival)
 			{
 				Vector3[] allPositions = m_gameController.GetAllOpenTargetPositions();
 				if(allPositions.Length > 1)

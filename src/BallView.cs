@@ -964,7 +964,7 @@ public class BallView : MonoBehaviour {
 
         // Ends the move by handing control back to the game, or to the tutorial check while a
         // tutorial runs.
-        m_gameController.state = m_gameController.isTutorial ? GameState.TutorialCheckAnimationState : GameState.Idle;
+        m_gameController.state = m_gameController.isTutorial ? GameState.TUTOR_MOVED : GameState.MOVED;
     }
 
     protected virtual void EffectAppear() {
@@ -1069,13 +1069,13 @@ public class BallView : MonoBehaviour {
     }
 
     protected virtual void SetShader( Shader shader ) {
-        if ( m_viewObject.renderer != null ) {
+        if ( m_viewObject != null && m_viewObject.renderer != null ) {
             m_viewObject.renderer.material.shader = shader;
         }
     }
 
     protected virtual void SetAlpha( float alpha ) {
-        if ( m_viewObject.renderer != null ) {
+        if ( m_viewObject != null && m_viewObject.renderer != null ) {
             var c = m_viewObject.renderer.material.color;
             c.a = alpha;
             m_viewObject.renderer.material.color = c;
@@ -1239,13 +1239,13 @@ public class BallView : MonoBehaviour {
     }
 
     /// <summary>
-    /// Balls games fly the piece to the avatar of its colour; the other listed kinds use the first
+    /// Survival games fly the piece to the avatar of its colour; the other listed kinds use the first
     /// score point, and any other kind uses a point near the top centre of the screen.
     /// </summary>
     protected Vector3 GetEndPosition() {
         GameKind kind = m_gameController.boardData.kind;
 
-        if ( kind == GameKind.Balls ) {
+        if ( kind == GameKind.Survival ) {
             int colorType = m_model.colorType;
             Vector3 pos = m_gameController.GetBallAvatarPosition( colorType );
             return pos;

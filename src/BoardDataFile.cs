@@ -665,6 +665,11 @@ public class BoardDataFile
             return LoadFile(FindBaseDirName() + "/" + TRANSLATIONS + TEXT_FILE_EXTENSION);
         }
 
+        public virtual string LoadLifeByLevelMin()
+        {
+            return LoadFile(FindBaseDirName() + "/" + LIFE_BY_LEVEL_MIN + TEXT_FILE_EXTENSION);
+        }
+
         /// <summary>
         /// Returns null when the file is missing or cannot be read. Read errors are logged and not
         /// thrown.

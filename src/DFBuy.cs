@@ -225,7 +225,7 @@ public class DFBuy : MonoBehaviour
                 // Purchases made outside a level or map context are not tracked.
                 if (levelNum <= 0) return;
                 CommonSpace.instance.backOffice.GameAnalytics(
-                    m_isBuyLives ? GameState.BUY_LIVE : GameState.BUY_INVENTORY, 
+                    m_isBuyLives ? GameState.BUY_LIFE : GameState.BUY_INVENTORY, 
                     levelNum, (int)m_inventoryType, 0, 0.0f, false, false);
                 TrackerAdX.instance.Sale();
             }

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using Match3;
-using com.ootii.Messages;
 
 /// <summary>
 /// Lost-level dialog with two windows: the loose window offers extra moves with a bonus item, and

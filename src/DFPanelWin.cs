@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Match3;
-using com.ootii.Messages;
 
 /// <summary>
 /// Win dialog: shows this level's score and the player's best, friends' scores once logged in, and

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Facebook;
-using Instrumentation;
 using UnityEngine;
-using VK;
 
 /// <summary>
 /// Drives one social network per instance, fixed in the constructor; every other branch below keys

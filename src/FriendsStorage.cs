@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Instrumentation;
 using UnityEngine;
 
 public class FriendsStorage {

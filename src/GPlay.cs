@@ -3,10 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.SavedGame;
 using GooglePlayGames.Android;
-using GooglePlayGames.BasicApi.Multiplayer;
 
 
 /// <summary>

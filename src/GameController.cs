@@ -379,7 +379,7 @@ public class GameController : MonoBehaviour
                     case GameState.TUTOR_PLAYER_STEP_INFO:
                         // Steps with an info element first highlight it and wait for the Continue
                         // button before asking for a move.
-                        if (m_tutorial.currentStep.gameInfoElement == GameInfoElement.Undefined)
+                        if (m_tutorial.currentStep.gameInfoElement == GameInfoElement.NoInfo)
                         {
                             m_state = GameState.TUTOR_PLAYER_STEP;
                         }
@@ -743,7 +743,7 @@ public class GameController : MonoBehaviour
                             //End custom backoffice scenario
 
                             m_isTutorial = false;
-                            m_state = show_intro ? GameState.INFO_GAME_IDLE : GameState.GAME_IDLE; 
+                            m_state = show_intro ? GameState.GAME_INFO_GAME_IDLE : GameState.GAME_IDLE; 
                             InitAvatarWizard(false);
                             m_dfGameEvents.HideTutorialText();
                             // Can move the state to OPPONENT_STEP when the player has no movable
@@ -3803,7 +3803,7 @@ public class GameController : MonoBehaviour
         bool isLostLevel = levelNum < currentLevelNum;
         bool isReopenLevel = isCurrentLevel && Backup.instance.currLostLevelNum == levelNum;
 
-        IList<string> levelNames = mm.GetAllLevelFullNames(levelNum);
+        IList<string> levelNames = mm.GetAllLevelFullNames(levelNum) ?? new string[] { null };
         int levelNameIndex = 0;
 
         if (levelNames.Count > 1)

@@ -1334,7 +1334,7 @@ public class MapController : MonoBehaviour
         bool isCurrent = (levelNum == currentLevel);
         bool isPassed = (levelNum < currentLevel);
         bool isStartLost = (isCurrent && Backup.instance.currLostLevelNum == levelNum);
-        IList<string> allLevelNames = m_model.GetAllLevelFullNames(levelNum);
+        IList<string> allLevelNames = m_model.GetAllLevelFullNames(levelNum) ?? new string[] { null };
         int index = 0;
         // When a level has several variants, replays and restarts after a loss use the second
         // variant, and a first attempt uses the first.

@@ -214,7 +214,7 @@ public class MapModel
 
     /// <summary>
     /// Expects "XY/name": X 'L' means Lines and anything else Shapes; Y is 'S', 'P' or 'T', and any
-    /// other letter means Romantic. Text after a second '/' is dropped. Returns null with
+    /// other letter means Figures. Text after a second '/' is dropped. Returns null with
     /// Lines/Terminator when the input does not fit.
     /// </summary>
     public static string ParseLevelFullName( string levelFullName, out GameType type, out GameKind kind )
@@ -230,7 +230,7 @@ public class MapModel
                 char t = arr[0][0];
                 char k = arr[0][1];
                 type = (t == 'L') ? GameType.Lines : GameType.Shapes;
-                kind = (k == 'S') ? GameKind.Survival : ((k == 'P') ? GameKind.Puzzle : ((k == 'T') ? GameKind.Terminator : GameKind.Romantic));
+                kind = (k == 'S') ? GameKind.Survival : ((k == 'P') ? GameKind.Plates : ((k == 'T') ? GameKind.Terminator : GameKind.Figures));
             }
         }            
         

@@ -615,7 +615,7 @@ public class MenuController : MonoBehaviour
 					// granted.
 					try
 					{
-						GameState state = isHint ? GameState.GameInAppHint : isLife ? GameState.GameInAppLife : GameState.GameInAppRuby;
+						GameState state = isHint ? GameState.BUY_MOVES : isLife ? GameState.BUY_LIFE : GameState.BUY_INVENTORY;
 						CommonSpace.instance.backOffice.GameAnalytics (state, level, (int)inventoryType, 0, 0, false, false);
 
 					} catch (System.Exception ex)

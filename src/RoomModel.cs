@@ -5,6 +5,7 @@ using UnityEngine;
 /// </summary>
 public class RoomModel
 {
+	public static class WallType { public const int Free = 0; }
 	public RoomModel(int row, int col, int leftWall, int bottomWall)
 	{
 		m_row = row;

@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The map drum: its points laid on the drum and numbered by the playlist, and the hidden code pad.
+/// </summary>
+[Collection("Engine")]
+public class MapTests
+{
+	/// <summary>A playlist given as text, as BoardDataFile.LoadPlayList returns it.</summary>
+	class TextPlayList : BoardDataFile
+	{
+		readonly string m_text;
+		public TextPlayList(string text) : base(GameType.Shapes, GameKind.Survival) { m_text = text; }
+		public override string LoadPlayList() { return m_text; }
+	}
+
+	[Fact]
+	public void MapPoints_AreLaidOnTheDrum_AndNumberedAsThePlayListSays()
+	{
+		// 12 points (so string order would put point_10 after point_1), 14 levels: two laps
+		GameObject ground = new GameObject("MapGround");
+		const int points = 12;
+		const float step = 2f * Mathf.PI * MapDeformer.RADIUS / points;
+		for (int k = 1; k <= points; k++)
+		{
+			GameObject point = new GameObject("point_" + k);
+			point.transform.parent = ground.transform;
+			point.transform.localPosition = new Vector3(0f, 0f, (k - 1) * step);
+		}
+		Dictionary<string, float> nameToAngle = new Dictionary<string, float>();
+		new MapDeformer(ground, nameToAngle).Execute();
+
+		// as MapController.GetAllCheckPointNames: index in child order, names in CheckPointComparer order
+		List<string> names = new List<string>();
+		Dictionary<string, int> index = new Dictionary<string, int>();
+		for (int i = 0; i < ground.transform.childCount; i++)
+		{
+			index[ground.transform.GetChild(i).name] = names.Count;
+			names.Add(ground.transform.GetChild(i).name);
+		}
+		names.Sort(new CheckPointComparer());
+		Assert.Equal(new[] { "point_9", "point_10", "point_11", "point_12" }, names.GetRange(8, 4).ToArray());
+
+		string text = "";
+		for (int level = 1; level <= 14; level++)
+		{
+			text += "SS/l" + level + (level == 13 ? ">ST/l13b" : "") + "\r\n" + (level == 5 ? "\n" : "");
+		}
+		MapPlayListNew playList = new MapPlayListNew();
+		playList.Init(new TextPlayList(text), names, index);
+		Assert.Equal(2, playList.GetCycleCount(1));
+		for (int level = 1; level <= 14; level++)
+		{
+			string point = playList.GetCheckPointName(level);
+			Assert.Equal("point_" + ((level - 1) % points + 1), point);
+			Assert.Equal(level, playList.GetLevelNum(playList.GetCycle(level), point, true));
+			Assert.Equal("SS/l" + level, playList.GetLevelFullName(level, 0));
+		}
+		Assert.Equal(new List<string> { "SS/l13", "ST/l13b" }, playList.GetAllLevelFullNames(2, "point_1"));
+		Assert.Equal(0, playList.GetLevelNum(2, "point_3", true));
+
+		// the road climbs the drum in level order, every point at the drum's radius, standing out from it
+		for (int k = 1; k <= points; k++)
+		{
+			Transform point = ground.transform.Find("point_" + k);
+			Assert.Equal((k - 1) * 360f / points, nameToAngle["point_" + k], 3);
+			Vector3 p = point.localPosition;
+			Assert.Equal(MapDeformer.RADIUS, Mathf.Sqrt(p.y * p.y + p.z * p.z), 3);
+			Assert.True(Vector3.Distance(point.localRotation * Vector3.up, p / MapDeformer.RADIUS) < 1e-3f);
+		}
+	}
+
+	[Fact]
+	public void MapCode_SendsTheWholeCodeOnEachDigit_EmptyOnClear_AndEmptyHiddenOnClose()
+	{
+		dfPanel pad = null;
+		Engine.Build(() =>
+		{
+			pad = new GameObject("PanelCode").AddComponent<dfPanel>();
+			pad.gameObject.AddComponent<MapCode>();
+			for (int digit = 0; digit <= 9; digit++)
+			{
+				pad.AddControl(new GameObject("Button" + digit).AddComponent<dfButton>());
+			}
+			pad.AddControl(new GameObject("ButtonClear").AddComponent<dfButton>());
+			pad.AddControl(new GameObject("ButtonClose").AddComponent<dfButton>());
+			pad.AddControl(new GameObject("LabelCode").AddComponent<dfLabel>());
+		});
+		Engine.RunFrames(1);
+		Assert.False(pad.IsVisible);
+		List<string> sent = new List<string>();
+		pad.GetComponent<MapCode>().CodeChanged += (mapCode, code, isVisible) => sent.Add(code + (isVisible ? "" : "|hidden"));
+
+		pad.Show();
+		foreach (char c in "1414")
+		{
+			pad.Find<dfButton>("Button" + c).DoClick();
+		}
+		Assert.Equal("1414", pad.Find<dfLabel>("LabelCode").Text);
+		pad.Find<dfButton>("ButtonClear").DoClick();
+		pad.Find<dfButton>("Button2").DoClick();
+		pad.Find<dfButton>("ButtonClose").DoClick();
+
+		Assert.Equal(new List<string> { "1", "14", "141", "1414", "", "2", "|hidden" }, sent);
+		Assert.False(pad.IsVisible);
+		Assert.Equal("", pad.Find<dfLabel>("LabelCode").Text);
+	}
+}
