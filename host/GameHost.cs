@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -38,8 +39,34 @@ public partial class GameHost
 	{
 		Engine.log = m_out;
 		Engine.Reset();
+		NewProcess();
 		Scenes.Register();
 		Engine.LoadScene(splash ? "Splash" : "Preloader");
+	}
+
+	/// <summary>
+	/// A boot in Unity is a new process: the game's singletons (and the handlers their events hold) start anew. A script
+	/// singleton is set again by its Awake; the others are made again, CommonSpace last since its members read them.
+	/// </summary>
+	private static void NewProcess()
+	{
+		List<FieldInfo> singletons = new List<FieldInfo>();
+		foreach (Type type in typeof(GameController).Assembly.GetTypes())
+		{
+			FieldInfo field = type.GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static)
+				?? type.GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static);
+			if (field != null && field.FieldType == type && !field.IsInitOnly)
+			{
+				singletons.Add(field);
+			}
+		}
+		singletons.Sort((a, b) => (a.DeclaringType == typeof(CommonSpace)).CompareTo(b.DeclaringType == typeof(CommonSpace)));
+		foreach (FieldInfo field in singletons)
+		{
+			bool isScript = typeof(Component).IsAssignableFrom(field.DeclaringType);
+			field.SetValue(null, isScript ? null : Activator.CreateInstance(field.DeclaringType, true));
+		}
+		Settings.isFullVersion = false;
 	}
 
 	/// <summary>Runs one command line; what it prints (with the Debug.Log lines it causes) goes to the output and is returned.</summary>

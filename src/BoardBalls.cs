@@ -71,11 +71,15 @@ public class BoardBalls : MonoBehaviour
 		AddFactory(FactoryType.BALL_WARRIOR_ANIM, warriorAnimPrefab);
 	}
 
+	/// <summary>
+	/// A pool left by an earlier board is replaced, so the views come from this board's prefabs.
+	/// </summary>
 	void AddFactory(FactoryType type, GameObject prefab)
 	{
-		Factories factories = CommonSpace.instance.factories;
-		if (prefab != null && ! factories.Exists(type))
+		if (prefab != null)
 		{
+			Factories factories = CommonSpace.instance.factories;
+			factories.CleanUpFactory(type);
 			factories.AddFactory(type, prefab);
 		}
 	}
@@ -398,11 +402,6 @@ public class BoardBalls : MonoBehaviour
 	}
 
 	// selection and drag
-
-	public BallModel selectedBallModel
-	{
-		get { return m_selectedBallModel; }
-	}
 
 	public BallModel draggedBallModel
 	{
@@ -962,6 +961,21 @@ public class BoardBalls : MonoBehaviour
 		return balls;
 	}
 
+	int GetChainColorType(BallModel joker)
+	{
+		foreach (IList<BallModel> chain in m_chains)
+		{
+			if (! chain.Contains(joker))
+				continue;
+			foreach (BallModel bm in chain)
+			{
+				if (! bm.hasAllColorTypes)
+					return bm.colorType;
+			}
+		}
+		return -1;
+	}
+
 	/// <summary>
 	/// The marked chains pulse; returns how many balls they hold.
 	/// </summary>
@@ -1188,7 +1202,12 @@ public class BoardBalls : MonoBehaviour
 		center /= balls.Count;
 
 		foreach (BallModel bm in balls)
+		{
 			RemovePiece(bm, true);
+			// A joker counts for the colour of its chain.
+			if (bm.hasAllColorTypes && bm.collected && GetChainColorType(bm) >= 0)
+				m_colorTypesCollected[GetChainColorType(bm)]++;
+		}
 		bool isLines = m_boardData.type == GameType.Lines;
 		foreach (BallModel bm in balls)
 		{
@@ -1263,11 +1282,11 @@ public class BoardBalls : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The opening step adds the new balls of a turn; they never complete a chain.
+	/// The opening step adds the new balls of a turn, as every later step does.
 	/// </summary>
 	public int FirstOpponentStep(bool noAutoCollect)
 	{
-		return AddNewBalls(m_boardData.parameters.numAddNew, true);
+		return NextOpponentStep(noAutoCollect);
 	}
 
 	/// <summary>

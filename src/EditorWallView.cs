@@ -31,7 +31,7 @@ public class EditorWallView : MonoBehaviour
     /// </summary>
     private void OnMouseEnter()
     {
-        if (Input.GetButton("Fire1"))
+        if (Input.GetButton("Fire1") && !Input.GetButtonDown("Fire1"))
         {
             ApplyInventory();
         }

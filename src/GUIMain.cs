@@ -327,7 +327,7 @@ public class GUIMain : MonoBehaviour
 		float height = 35.0f;
 		float width = 150.0f;
 		Rect rect = new Rect(spacing, m_playButtonY, width, height);
-		if (GUI.Button(rect, "Save and Play"))
+		if (GUI.Button(rect, "Save and Play") && m_editorController.boardData != null)
 		{
 			// Consumes the click so controls drawn later in this pass do not react to it.
 			Event.current.Use();
@@ -411,7 +411,7 @@ public class GUIMain : MonoBehaviour
 		float height = 35.0f;
 		float width = 100.0f;
 		Rect rect = new Rect(spacing, m_toolbarY, width, height);
-		if (GUI.Button(rect, "Save"))
+		if (GUI.Button(rect, "Save") && m_editorController.boardData != null)
 		{
 			m_isToolbarVisible = false;
 			if (!m_editorController.BoardDataExists() || m_editorController.boardData.fullName == m_editorController.levelName)

@@ -10,10 +10,10 @@ namespace GooglePlayGames.Android
 	/// </summary>
 	public class AndroidHelper
 	{
-		/// <summary>The action runs on a later frame.</summary>
+		/// <summary>The action runs in the next Update of the helper object.</summary>
 		public void RunOnUiThread(Action action)
 		{
-			PlayGamesHelperObject.RunOnGameThread(action);
+			PlayGamesHelperObject.RunOnGameThread(0f, action);
 		}
 
 		public bool IsConnected()

@@ -1,16 +1,20 @@
 // Stand-in for Google Play Games for Unity, not the library itself: sign-in as the player named by GAME_PLAYER.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace GooglePlayGames
 {
 	/// <summary>
 	/// Sign-in succeeds as the player named by the environment variable GAME_PLAYER (the name is also
-	/// the player id) and fails when it is unset. Answers come on a later frame, on the game thread.
-	/// Score reports and the achievements and leaderboard screens are only logged.
+	/// the player id) and fails when it is unset; it answers after SIGN_IN_SECONDS of game time, as a
+	/// round trip to the service takes a while. Other answers come in the next Update of a hidden helper
+	/// object, on the game thread. Score reports and the achievements and leaderboard screens are only
+	/// logged.
 	/// </summary>
 	public class PlayGamesPlatform
 	{
+		const float SIGN_IN_SECONDS = 3f;
 		static readonly PlayGamesPlatform s_instance = new PlayGamesPlatform();
 		string m_player;
 
@@ -28,7 +32,7 @@ namespace GooglePlayGames
 			{
 				Debug.Log("[Play Games] Authenticate silent=" + silent);
 			}
-			PlayGamesHelperObject.RunOnGameThread(() =>
+			PlayGamesHelperObject.RunOnGameThread(SIGN_IN_SECONDS, () =>
 			{
 				m_player = string.IsNullOrEmpty(player) ? null : player;
 				Debug.Log(m_player != null ? "[Play Games] signed in as " + m_player : "[Play Games] sign-in failed: no GAME_PLAYER");
@@ -78,17 +82,17 @@ namespace GooglePlayGames
 		{
 			bool success = IsAuthenticated();
 			Debug.Log("[Play Games] report score " + score + " to " + boardId + (success ? "" : " refused: not signed in"));
-			PlayGamesHelperObject.RunOnGameThread(() => callback(success));
+			PlayGamesHelperObject.RunOnGameThread(0f, () => callback(success));
 		}
 	}
 
-	/// <summary>Runs queued answers in Update, all that are due each frame.</summary>
+	/// <summary>Runs queued answers in Update once their game time has come.</summary>
 	internal class PlayGamesHelperObject : MonoBehaviour
 	{
 		static PlayGamesHelperObject s_instance;
-		readonly System.Collections.Generic.List<Action> m_queue = new System.Collections.Generic.List<Action>();
+		readonly List<KeyValuePair<float, Action>> m_queue = new List<KeyValuePair<float, Action>>();
 
-		internal static void RunOnGameThread(Action action)
+		internal static void RunOnGameThread(float delaySeconds, Action action)
 		{
 			if (s_instance == null)
 			{
@@ -97,23 +101,16 @@ namespace GooglePlayGames
 				DontDestroyOnLoad(go);
 				s_instance = go.AddComponent<PlayGamesHelperObject>();
 			}
-			lock (s_instance.m_queue)
-			{
-				s_instance.m_queue.Add(action);
-			}
+			s_instance.m_queue.Add(new KeyValuePair<float, Action>(Time.time + delaySeconds, action));
 		}
 
 		void Update()
 		{
-			Action[] due;
-			lock (m_queue)
+			List<KeyValuePair<float, Action>> due = m_queue.FindAll(entry => entry.Key <= Time.time);
+			m_queue.RemoveAll(entry => entry.Key <= Time.time);
+			foreach (KeyValuePair<float, Action> entry in due)
 			{
-				due = m_queue.ToArray();
-				m_queue.Clear();
-			}
-			foreach (Action action in due)
-			{
-				action();
+				entry.Value();
 			}
 		}
 	}

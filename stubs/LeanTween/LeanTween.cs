@@ -454,14 +454,14 @@ public static class LeanTween
 		return d;
 	}
 
-	/// <summary>Turns by the given degrees about an axis of the object's own space.</summary>
+	/// <summary>Turns by the given degrees about an axis in world space.</summary>
 	public static LTDescr rotateAround(GameObject gameObject, Vector3 axis, float add, float time)
 	{
 		Transform t = gameObject.transform;
 		LTDescr d = Add(gameObject, time);
 		Quaternion from = Quaternion.identity;
-		d.m_start = () => from = t.localRotation;
-		d.m_apply = r => t.localRotation = from * Quaternion.AngleAxis(add * r, axis);
+		d.m_start = () => from = t.rotation;
+		d.m_apply = r => t.rotation = Quaternion.AngleAxis(add * r, axis) * from;
 		return d;
 	}
 

@@ -95,14 +95,14 @@ namespace Parse
 				row = ParseStore.ToRow(m_fields);
 			}
 			string objectId = m_objectId;
-			return Task.Run(() => ParseStore.Save(m_className, objectId, row));
+			return ParseStore.Request(() => ParseStore.Save(m_className, objectId, row));
 		}
 
 		/// <summary>Replaces the values with the stored row; faults when the row was never saved.</summary>
 		public Task<ParseObject> FetchAsync()
 		{
 			string objectId = m_objectId;
-			return Task.Run(() =>
+			return ParseStore.Request(() =>
 			{
 				Dictionary<string, object> fields = objectId == null ? null : ParseStore.Load(m_className, objectId);
 				if (fields == null)

@@ -56,13 +56,13 @@ namespace Parse
 
 		public Task<IEnumerable<T>> FindAsync()
 		{
-			return Task.Run(() => Run(m_limit));
+			return ParseStore.Request(() => Run(m_limit));
 		}
 
 		/// <summary>Answers null when no row matches.</summary>
 		public Task<T> FirstOrDefaultAsync()
 		{
-			return Task.Run(() => Run(1).FirstOrDefault());
+			return ParseStore.Request(() => Run(1).FirstOrDefault());
 		}
 
 		IEnumerable<T> Run(int limit)

@@ -7,6 +7,7 @@ using System.IO;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 
 namespace Parse
 {
@@ -24,6 +25,27 @@ namespace Parse
 		static readonly JsonSerializerOptions s_writeOptions = new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
 		internal static readonly IComparer<object> valueComparer = Comparer<object>.Create(CompareValues);
+
+		/// <summary>
+		/// Runs a request on a worker thread and returns its task once it has finished there, so what it
+		/// answers does not depend on how fast the frames run. The caller's continuation still runs on a
+		/// worker thread, as with the service.
+		/// </summary>
+		internal static Task Request(Action work)
+		{
+			return Finished(Task.Run(work));
+		}
+
+		internal static Task<T> Request<T>(Func<T> work)
+		{
+			return Finished(Task.Run(work));
+		}
+
+		static T Finished<T>(T task) where T : Task
+		{
+			((IAsyncResult)task).AsyncWaitHandle.WaitOne();
+			return task;
+		}
 
 		internal static JsonObject ToRow(IDictionary<string, object> fields)
 		{

@@ -337,6 +337,8 @@ namespace UnityEngine
 			{
 				bool active = go.activeInHierarchy;
 				foreach (Transform child in go.m_transform.m_children.ToArray()) DestroyNow(child.m_gameObject);
+				// scripts first: their OnDestroy still sees the object's other components, as in Unity
+				foreach (Component c in go.m_components.ToArray()) if (c is MonoBehaviour) DestroyComponent(c, active);
 				foreach (Component c in go.m_components.ToArray()) DestroyComponent(c, active);
 				go.m_destroyed = true;
 				if (go.m_transform.m_parent != null) go.m_transform.m_parent.m_children.Remove(go.m_transform);

@@ -62,7 +62,7 @@ namespace UnityEngine
 
 		private static bool Pressed(string text)
 		{
-			if (s_press == null || s_pressHit || text != s_press) return false;
+			if (s_press == null || s_pressHit || text == null || text.Trim() != s_press.Trim()) return false;
 			s_pressHit = true;
 			return true;
 		}
@@ -117,6 +117,8 @@ namespace UnityEngine
 		public static void Label(Rect position, string text) { DoLabel(text); }
 		public static void Label(Rect position, string text, GUIStyle style) { DoLabel(text); }
 		public static void Box(Rect position, string text) { DoLabel(text); }
+		public static void Box(Rect position, string text, GUIStyle style) { DoLabel(text); }
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return DoButton(content.text); }
 		public static bool Button(Rect position, string text) { return DoButton(text); }
 		public static bool Button(Rect position, string text, GUIStyle style) { return DoButton(text); }
 		public static bool Button(Rect position, Texture image) { return DoButton(Text(image)); }
@@ -218,6 +220,18 @@ namespace UnityEngine
 		public FontStyle fontStyle;
 
 		public GUIStyle() { }
+
+		/// <summary>A style named by a string is the current skin's style of that name.</summary>
+		public static implicit operator GUIStyle(string styleName)
+		{
+			GUISkin skin = GUI.skin;
+			switch (styleName)
+			{
+				case "button": return skin.button;
+				case "box": return skin.box;
+				default: return skin.label;
+			}
+		}
 		public GUIStyle(GUIStyle other)
 		{
 			normal = other.normal;

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The map drum: its points laid on the drum and numbered by the playlist, and the hidden code pad.
+/// The map drum: its points laid on the drum and numbered by the playlist, the ending after the last level, and the
+/// hidden code pad.
 /// </summary>
 [Collection("Engine")]
 public class MapTests
@@ -69,6 +71,41 @@ public class MapTests
 			Vector3 p = point.localPosition;
 			Assert.Equal(MapDeformer.RADIUS, Mathf.Sqrt(p.y * p.y + p.z * p.z), 3);
 			Assert.True(Vector3.Distance(point.localRotation * Vector3.up, p / MapDeformer.RADIUS) < 1e-3f);
+		}
+	}
+
+	[Fact]
+	public void PlayPastTheLastLevel_ShowsTheEndingPages()
+	{
+		int passed = Backup.instance.passedLevel;
+		try
+		{
+			GameHost host = new GameHost(TextWriter.Null);
+			TestData.Fresh();
+			host.Boot(false);
+			// every built-in level passed, so the current level is one past the last
+			Backup.instance.passedLevel = new BoardDataAsset(GameType.Shapes, GameKind.Survival).LoadPlayList().Trim().Split('\n').Length;
+			for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
+			{
+				host.Execute("frames 10");
+			}
+			if (CommonSpace.instance.livesSystem.lives == 0)
+			{
+				CommonSpace.instance.livesSystem.AddBoughtLife(1);
+			}
+			host.Execute("wait 12");
+			host.Execute("click MapMenu/ButtonPlay");
+			host.Execute("wait 1");
+
+			dfControl map = MenuController.instance.dfMapMenu;
+			string firstPage = new BoardDataAsset(GameType.Shapes, GameKind.Survival).LoadMapEnding()[0].TrimEnd();
+			Assert.Equal(firstPage, map.Find<dfPanel>("PanelTutorText").Find<dfLabel>("LabelText").Text);
+			Assert.True(map.Find<dfPanel>("PanelIntroShield").IsVisible);
+			Assert.True(MenuController.instance.isMapScreen);
+		}
+		finally
+		{
+			Backup.instance.passedLevel = passed;
 		}
 	}
 

@@ -53,6 +53,7 @@ public class ServicesTests
 	static void BootToMap()
 	{
 		GameHost host = new GameHost(TextWriter.Null);
+		TestData.Fresh();
 		host.Boot(false);
 		for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
 		{
