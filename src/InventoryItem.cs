@@ -25,9 +25,9 @@ public class InventoryItem
                 parent.m_subInventoryItems = new List<InventoryItem>();
             }
             parent.m_subInventoryItems.Add(this);
-            // Brush1..Brush8 paint colours 1..8; Brush paints the colour last chosen, the first one at the start.
-            m_colorType = type - InventoryType.Brush1 + 1;
-            parent.m_colorType = 1;
+            // Brush1..Brush8 paint the ball colours 0..7; Brush paints the colour last chosen, the first one at the start.
+            m_colorType = type - InventoryType.Brush1;
+            parent.m_colorType = 0;
         }
     }
 

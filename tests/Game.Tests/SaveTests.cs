@@ -160,7 +160,7 @@ public class SaveTests
 		Assert.Equal(InventoryType.Brush, inventory.selected);
 		Assert.Equal(InventoryType.Brush, inventory.GetParentType(InventoryType.Brush3));
 		Assert.True(inventory.selectedItem.isRecolor);
-		Assert.Equal(3, inventory.selectedItem.colorType);
+		Assert.Equal(2, inventory.selectedItem.colorType);
 		Assert.Contains(InventoryType.Brush3, inventory.GetHiddenInventoryTypesSet());
 
 		inventory.selectedItem.UseOne();
