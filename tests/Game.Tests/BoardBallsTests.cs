@@ -270,7 +270,7 @@ public class BoardBallsTests
 	}
 
 	/// <summary>Starts a menu game on the level with the board restored from a saved game, 20 moves.</summary>
-	static BoardBalls Play(string level, IDictionary<string, object> balls)
+	static BoardBalls Play(string level, IDictionary<string, object> balls, string figureKey = null)
 	{
 		BoardData boardData = new BoardData("ballstest");
 		boardData.FromString(level);
@@ -278,6 +278,10 @@ public class BoardBallsTests
 		gameData.StartBoard(new BoardDataFile(boardData.type, boardData.kind), boardData, null);
 		gameData.persistentData = new PersistentData(new Dictionary<string, object> {
 			{ "p", 20 }, { "pa", 20 }, { "cs", 0 }, { "s", new List<object> { 0, 0, 0, 0, 0, 0, 0, 0 } }, { "balls", balls } });
+		if (figureKey != null)
+		{
+			gameData.persistentData.dict["fm"] = figureKey;
+		}
 		MenuController.instance.ShowGame(true, false);
 		s_host.Execute("frames 2");
 		WaitForIdle();
@@ -316,6 +320,18 @@ public class BoardBallsTests
 		Assert.Null(balls.GetBallModel(1, 1));
 		Assert.Equal(4, CommonSpace.instance.gameController.playerScore[1]);
 		Assert.Equal(1, CountBalls(balls));
+	}
+
+	[Fact]
+	public void Figures_AChainInTheFigureShownIsPicked()
+	{
+		BootToMap();
+		string figures = Survival.Replace("kind=Survival", "kind=Figures").Replace("figures=0", "figures=2");
+		BoardBalls balls = Play("type=Shapes\n" + figures + "chainLength=3\n",
+			Saved(Ball(0, 0, 0), Ball(0, 1, 0), Ball(2, 2, 0), Ball(4, 4, 1)), FType.I3.ToString());
+		Move(balls, 2, 2, 0, 2);
+		Assert.Equal(1, CommonSpace.instance.gameController.pickedFigures);
+		Assert.Null(balls.GetBallModel(0, 1));
 	}
 
 	[Fact]
