@@ -8,7 +8,8 @@ using UnityEngine;
 /// Works the DF controls as a player would. A PATH is relative to the "UI Root" object: its first name is a top
 /// control, each next name is found under the one before (direct children first, then deeper), e.g.
 /// "MapMenu/ButtonPlay". The last name of a listbox path may be an item's text or index
-/// ("LevelsMenu/ListboxMainLevels/3"). Taps outside the modal dialog, on hidden or disabled controls are refused with
+/// ("LevelsMenu/ListboxMainLevels/3"). "Name#N" is the N-th (from 1) direct child of that name, in z-order, as the
+/// booster tiles "Game/PanelInventory/ScrollPanelInventory/InventoryItem#2". Taps outside the modal dialog, on hidden or disabled controls are refused with
 /// a message, as the screen would refuse them.
 /// </summary>
 public static class DFHost
@@ -138,6 +139,16 @@ public static class DFHost
 		return c;
 	}
 
+	/// <summary>The n-th (from 1) direct child of that name, or null.</summary>
+	private static dfControl Nth(dfControl parent, string name, int n)
+	{
+		foreach (dfControl child in parent.Controls)
+		{
+			if (child.name == name && --n == 0) return child;
+		}
+		return null;
+	}
+
 	/// <summary>The control at the path if a player could tap it now; item is the last name when it names a listbox item.</summary>
 	private static dfControl Reach(string command, string path, out string item)
 	{
@@ -160,7 +171,8 @@ public static class DFHost
 		}
 		for (int i = 1; i < names.Length && c != null; i++)
 		{
-			dfControl next = c.Find(names[i]);
+			int hash = names[i].LastIndexOf('#');
+			dfControl next = hash > 0 ? Nth(c, names[i].Substring(0, hash), int.Parse(names[i].Substring(hash + 1), CultureInfo.InvariantCulture)) : c.Find(names[i]);
 			if (next == null && i == names.Length - 1 && c is dfListbox)
 			{
 				item = names[i];

@@ -29,6 +29,9 @@ public partial class GameHost
 
 	private TextWriter m_out;
 
+	/// <summary>True once a boot ran in this process.</summary>
+	private static bool s_isProcessStarted;
+
 	public GameHost(TextWriter output)
 	{
 		m_out = output;
@@ -61,11 +64,18 @@ public partial class GameHost
 			}
 		}
 		singletons.Sort((a, b) => (a.DeclaringType == typeof(CommonSpace)).CompareTo(b.DeclaringType == typeof(CommonSpace)));
+		// The program's first boot is the process start: it keeps what the static initializers just made (a second
+		// CommonSpace would sign in twice). Tests, which may touch the singletons before, always make them anew.
+		bool isProcessStart = !s_isProcessStarted && Assembly.GetEntryAssembly() == typeof(GameHost).Assembly;
 		foreach (FieldInfo field in singletons)
 		{
 			bool isScript = typeof(Component).IsAssignableFrom(field.DeclaringType);
-			field.SetValue(null, isScript ? null : Activator.CreateInstance(field.DeclaringType, true));
+			if (isScript || !isProcessStart || field.GetValue(null) == null)
+			{
+				field.SetValue(null, isScript ? null : Activator.CreateInstance(field.DeclaringType, true));
+			}
 		}
+		s_isProcessStarted = true;
 		Settings.isFullVersion = false;
 	}
 
@@ -172,14 +182,14 @@ public partial class GameHost
 		Engine.RunFrames(1);
 	}
 
-	/// <summary>Press at from, move to to over DRAG_STEPS frames with the button held, release there.</summary>
-	public void Drag(Vector3 from, Vector3 to)
+	/// <summary>Press at from, move to to over DRAG_STEPS frames (or more when asked) with the button held, release there.</summary>
+	public void Drag(Vector3 from, Vector3 to, int steps = DRAG_STEPS)
 	{
 		Engine.SetMouse(from, true);
 		Engine.RunFrames(1);
-		for (int i = 1; i <= DRAG_STEPS; i++)
+		for (int i = 1; i <= steps; i++)
 		{
-			Engine.SetMouse(Vector3.Lerp(from, to, (float)i / DRAG_STEPS), true);
+			Engine.SetMouse(Vector3.Lerp(from, to, (float)i / steps), true);
 			Engine.RunFrames(1);
 		}
 		Engine.SetMouse(to, false);

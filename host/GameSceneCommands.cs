@@ -1,14 +1,16 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 
 /// <summary>
 /// The game scene's commands and show lines: "cell ROW COL" taps a board cell (the mouse goes down and up at the
 /// cell's screen point through the main camera, so the cells' own input sees it), "dragcell R1 C1 R2 C2" drags from
-/// one cell to another, "board" prints the board (the game's, or the editor's on the editor screen); show adds the
-/// screen, the game's state and, on the map, the level and the checkpoints that can be tapped.
+/// one cell to another (on the game board the ball, which hovers above the finger, is dropped on the second cell),
+/// "board" prints the board (the game's, or the editor's on the editor screen); show adds the screen, the game's state
+/// (with the figure to build on a Figures level) and, on the map, the level and the checkpoints that can be tapped.
 /// </summary>
 public partial class GameHost
 {
@@ -27,7 +29,20 @@ public partial class GameHost
 			case "dragcell":
 				handled = true;
 				Vector3 from, to;
-				if (CellPoint(w, Int(words[1]), Int(words[2]), out from) && CellPoint(w, Int(words[3]), Int(words[4]), out to)) Drag(from, to);
+				if (CellPoint(w, Int(words[1]), Int(words[2]), out from) && CellPoint(w, Int(words[3]), Int(words[4]), out to))
+				{
+					// On the game board the dragged ball hovers 0.8 above the finger, its x spread out from the middle
+					// (CellView m_shift, SmartXCoord), and lands where it is: the finger stops under the cell.
+					BoardCells cells = GameObject.FindWithTag("Board") == null ? null : GameObject.FindWithTag("Board").GetComponent<BoardCells>();
+					if (cells != null)
+					{
+						Vector3 cell = cells.GetPosition(Int(words[3]), Int(words[4])) - new Vector3(0f, 0.8f, 0f);
+						cell.x /= 1f + 0.8f / cells.halfDist;
+						to = Camera.main.WorldToScreenPoint(cell);
+					}
+					// a finger moves a few pixels a frame: a ball is picked up only while the finger is still on its cell
+					Drag(from, to, Mathf.Max(DRAG_STEPS, (int)(Vector3.Distance(from, to) / 8f)));
+				}
 				break;
 			case "board":
 				handled = true;
@@ -66,7 +81,7 @@ public partial class GameHost
 
 	/// <summary>
 	/// One line a row, top row first: "." an empty cell, "#" a hole, a small letter a ball of that colour, a capital a
-	/// coloured piece, "*" a piece without colour; then the pieces and the cells with more than a floor.
+	/// coloured piece, "*" a piece without colour; then the pieces, the cells with more than a floor and the hint path.
 	/// </summary>
 	private static void DescribeBoard(TextWriter w)
 	{
@@ -96,7 +111,8 @@ public partial class GameHost
 				if (piece != null) pieces.Add(at + piece.type + (ball.selected ? " selected" : ""));
 				else if (ball != null && ball.selected) pieces.Add(at + "ball selected");
 				string mark = (cell.flag ? " flag" : "") + (cell.plate ? " plate" : "") + (cell.isLocking ? " locking" : "") + (cell.isBurning ? " burning" : "")
-					+ (cell.direction != Direction.None ? " arrow " + cell.direction : "") + (cell.tutorSource > 0 ? " source" : "") + (cell.tutorTarget > 0 ? " target" : "");
+					+ (cell.direction != Direction.None ? " arrow " + cell.direction : "") + (cell.cellShot.model > 0 ? " shot" : "") + (cell.cellSwirl.active ? " swirl" : "")
+					+ (cell.tutorSource > 0 ? " source" : "") + (cell.tutorTarget > 0 ? " target" : "");
 				if (mark.Length > 0 && !cell.IsHole()) marks.Add(at.TrimEnd() + mark);
 			}
 			w.WriteLine(line.ToString());
@@ -104,6 +120,18 @@ public partial class GameHost
 		w.WriteLine("    " + Columns(data.cols));
 		if (pieces.Count > 0) w.WriteLine("pieces: " + string.Join("; ", pieces.ToArray()));
 		if (marks.Count > 0) w.WriteLine("cells: " + string.Join("; ", marks.ToArray()));
+		// the hint path the player sees (BoardCells.m_hintPath's quads), as the cells it crosses
+		object hint = typeof(BoardCells).GetField("m_hintPath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cells);
+		IList<GameObject> path = hint == null ? null : (IList<GameObject>)typeof(PathRenderer).GetField("m_path", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hint);
+		if (path != null && path.Count > 1) w.WriteLine("hint: " + PathCell(cells, data, path[0]) + " -> " + PathCell(cells, data, path[path.Count - 1]) + " (" + path.Count + " cells)");
+	}
+
+	private static string PathCell(BoardCells cells, BoardData data, GameObject quad)
+	{
+		for (int r = 0; r < data.rows; r++)
+			for (int c = 0; c < data.cols; c++)
+				if (Vector2.Distance(cells.GetLocalPosition(r, c), quad.transform.localPosition) < 0.01f) return r + "," + c;
+		return "?";
 	}
 
 	/// <summary>The editor's board: one line a row, top row first, a cell's modified type a digit (0 hole, 1 cell, 3 locking, 4 burning).</summary>
@@ -152,6 +180,19 @@ public partial class GameHost
 			ScoreValues score = game.GetScoreValues();
 			w.WriteLine("game: level " + game.levelNum + " " + game.boardData.typeKindString + " \"" + game.boardData.name + "\"  state " + game.state
 				+ "  moves " + score.playerTotalMoves + "  attempts " + score.playerAttempts + (game.isTutorial ? "  tutorial" : ""));
+			FMatrix figure = game.boardData.kind == GameKind.Figures ? game.figureMatrix : null;
+			if (figure != null)
+			{
+				// the figure the FigureView draws, as row,col cells of its matrix
+				StringBuilder cells = new StringBuilder("figure to build " + figure.key + ":");
+				for (int i = 0; i < figure.count; i++)
+				{
+					int row, col;
+					figure.GetPos(i, out row, out col);
+					cells.Append(' ').Append(row).Append(',').Append(col);
+				}
+				w.WriteLine(cells.ToString());
+			}
 		}
 		if (screen == "Map")
 		{

@@ -170,6 +170,9 @@ public class BackOffice {
 						 // REPL:RUBY:<XXX>
 						 GA.API.Design.NewEvent(string.Format("REPL:RUBY:{0:000}", level), stars);
 						break;
+				}
+			}
+			switch (state) {
 					case GameState.TUTOR_INTRO:
 					case GameState.INTRO:
 						// FNL:LVL:INTRO:<XXX>
@@ -243,7 +246,6 @@ public class BackOffice {
 						// FNL:LVL:BEGPLAY:<XXX>
 						GA.API.Design.NewEvent(string.Format("FNL:LVL:BEGPLAY:{0:000}", level), 1);
 						break;
-				}
 			}
 
 			// Runs for both current and replayed levels once the earlier purchase, inventory and

@@ -1531,14 +1531,18 @@ public class BoardBalls : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The Bomb needs a piece it can break in the 3x3 square around the cell.
+	/// The Bomb needs a piece it can break in the 3x3 square around the cell; that cell becomes the
+	/// booster's target (CellView.BombClick starts the booster's move right after).
 	/// </summary>
 	public bool CanUseBomb(int row, int col)
 	{
 		foreach (BallModel bm in GetBombArea(row, col))
 		{
 			if (bm.isBreakable)
+			{
+				SetInventoryTarget(row, col);
 				return true;
+			}
 		}
 		return false;
 	}

@@ -171,9 +171,8 @@ public class BoardDataFile
                 string playList = LoadPlayList();
                 if (playList != null)
                 {
-                    // A plain substring replace: every occurrence of oldName is replaced,
-                    // including where it sits inside a longer level name.
-                    playList = playList.Replace(oldName, newName);
+                    // Only whole names are replaced: a name ends at a line break or a '>'.
+                    playList = Regex.Replace(playList, "(?<![^\n>])" + Regex.Escape(oldName) + "(?![^\r\n>])", newName);
                     SavePlayList(playList);
                 }
             }

@@ -1116,8 +1116,8 @@ public class CellView : MonoBehaviour
 	/// <summary>
 	/// Starts a press on this cell only when the pointer ray hits its own collider. During a
 	/// tutorial, cells marked as tutor source or target accept the press in any game state; every
-	/// other cell needs PLAYER_IDLE. Records the press point so a later move can be measured
-	/// against the drag threshold.
+	/// other cell needs PLAYER_IDLE (or HELP, where the tap shows the help text). Records the press
+	/// point so a later move can be measured against the drag threshold.
 	/// </summary>
 	private void TryStartTouch()
 	{
@@ -1126,7 +1126,7 @@ public class CellView : MonoBehaviour
 
 		if (! m_gameController.isTutorial || (m_model.tutorSource <= 0 && m_model.tutorTarget <= 0))
 		{
-			if (m_gameController.state != GameState.PLAYER_IDLE)
+			if (m_gameController.state != GameState.PLAYER_IDLE && m_gameController.state != GameState.HELP)
 				return;
 		}
 		

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Dialog shown before a level: its number, its targets with their avatars and the friends' scores
-/// on it. Play starts the level, Map (or Escape) goes back to the map.
+/// on it. Play starts the level, Map (or Escape) goes back to the map. It is not modal (DFGameEvents.IsDialogOnScreen
+/// tests its visibility): it opens while the dialog before it (loss, win) still fades out, whose PopModal would take it.
 /// </summary>
 public class DFLevelIntro : MonoBehaviour
 {
@@ -57,7 +58,6 @@ public class DFLevelIntro : MonoBehaviour
 		m_isClosing = false;
 		LeanTween.cancel(gameObject);
 		m_panel.Show();
-		dfGUIManager.PushModal(m_panel);
 		DropIn();
 
 		m_targets.ClearTargets();
@@ -151,7 +151,6 @@ public class DFLevelIntro : MonoBehaviour
 			(x) => {
 				m_targets.ClearTargets();
 				m_panel.IsVisible = false;
-				dfGUIManager.PopModal();
 				m_isClosing = false;
 			});
 	}

@@ -352,7 +352,7 @@ public class EditorController : MonoBehaviour
 
     void LoadCurrentGameBoard()
     {
-        m_boardDataFile = Settings.instance.GetGameData(false).boardDataFile;
+        m_boardDataFile = Settings.instance.GetGameData(CommonSpace.instance.gameController.isMapGame).boardDataFile;
         m_boardData = m_boardDataFile.boardData;
         m_levelName = m_boardData.fullName;
         m_guiMain.UpdateFromLevel(m_boardData);

@@ -1190,9 +1190,7 @@ public class GameController : MonoBehaviour
                         // Commit persists that with the rubies.
                         Save();
                         Backup.instance.Commit();
-                        // Logged as PLAYER_WON at request time, so the TrackerAdX level-5 check in
-                        // BackOffice, which tests REQUEST_PLAYER_WON, never fires from here.
-                        BackOffice(GameState.PLAYER_WON);
+                        BackOffice(m_state);
                         m_state = GameState.WAIT_PLAYER_WON;
                         m_waitEndTime = Time.time + WAIT_PLAYER_WON_DURATION;
                         break;

@@ -166,8 +166,22 @@ public class GameData
         m_persistentData = null;
     }
 
+    /// <summary>
+    /// A won map level is passed: the map (the editable map in editor mode) opens the level after it.
+    /// </summary>
     public void SetPlayerWon(bool value)
     {
         m_isPlayerWon = value;
+        if (value && m_isMapGame)
+        {
+            if (CommonSpace.instance.mapModel.isEditorMode)
+            {
+                Backup.instance.passedEditLevel = Math.Max(Backup.instance.passedEditLevel, m_levelNum);
+            }
+            else
+            {
+                Backup.instance.passedLevel = Math.Max(Backup.instance.passedLevel, m_levelNum);
+            }
+        }
     }
 }

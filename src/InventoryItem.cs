@@ -120,7 +120,7 @@ public class InventoryItem
     }
 
     /// <summary>
-    /// Uses one booster, a virtual one first; a count at 0 stays 0.
+    /// Uses one booster, a virtual one first; a count at 0 stays 0. The bar hears of the new count (CountChanged).
     /// </summary>
     public void UseOne()
     {
@@ -136,6 +136,7 @@ public class InventoryItem
         {
             m_count--;
         }
+        Inventory.instance.EventCountChanged(m_type);
     }
 
     public void Add(int count, bool isVirtual)

@@ -79,8 +79,9 @@ public class TutorialStep
 
 	public void ParseData ()
 	{
-		// An empty step gets defaults; its text is left as it was.
+		// An empty step gets defaults and no text.
 		if (m_dict == null) {
+			m_tutorText.Clear ();
 			inventory = null;
 			inventoryToAdd = 1;
 			figureKey = null;

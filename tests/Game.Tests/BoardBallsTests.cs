@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -255,6 +256,7 @@ public class BoardBallsTests
 		for (int i = 0; i < 100 && (MenuController.instance == null || ! MenuController.instance.isMapScreen); i++)
 		{
 			s_host.Execute("frames 10");
+			Thread.Sleep(20);
 		}
 		Assert.True(MenuController.instance.isMapScreen);
 	}

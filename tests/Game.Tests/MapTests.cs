@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -88,6 +89,7 @@ public class MapTests
 			for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
 			{
 				host.Execute("frames 10");
+				Thread.Sleep(20);
 			}
 			if (CommonSpace.instance.livesSystem.lives == 0)
 			{

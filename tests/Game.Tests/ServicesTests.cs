@@ -58,6 +58,7 @@ public class ServicesTests
 		for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
 		{
 			host.Execute("frames 10");
+			Thread.Sleep(20);
 		}
 		Assert.True(MenuController.instance.isMapScreen);
 	}
