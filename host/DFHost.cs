@@ -32,7 +32,7 @@ public static class DFHost
 		int index = Array.IndexOf(listbox.Items, item);
 		if (index < 0 && (!int.TryParse(item, NumberStyles.None, CultureInfo.InvariantCulture, out index) || index >= listbox.Items.Length))
 		{
-			Console.WriteLine("click: " + path + ": the list has no item " + item);
+			Engine.log.WriteLine("click: " + path + ": the list has no item " + item);
 			return false;
 		}
 		listbox.TapItem(index);
@@ -62,7 +62,7 @@ public static class DFHost
 		}
 		if (checkbox.IsChecked == on)
 		{
-			Console.WriteLine("check: " + path + " is already " + (on ? "on" : "off"));
+			Engine.log.WriteLine("check: " + path + " is already " + (on ? "on" : "off"));
 			return true;
 		}
 		checkbox.Tap();
@@ -133,7 +133,7 @@ public static class DFHost
 		dfControl c = Reach(command, path, out item);
 		if (c != null && item != null)
 		{
-			Console.WriteLine(command + ": " + path + " not found");
+			Engine.log.WriteLine(command + ": " + path + " not found");
 			return null;
 		}
 		return c;
@@ -156,7 +156,7 @@ public static class DFHost
 		dfGUIManager manager = Manager();
 		if (manager == null)
 		{
-			Console.WriteLine(command + ": no \"UI Root\" with a dfGUIManager");
+			Engine.log.WriteLine(command + ": no \"UI Root\" with a dfGUIManager");
 			return null;
 		}
 		string[] names = path.Trim('/').Split('/');
@@ -182,7 +182,7 @@ public static class DFHost
 		}
 		if (c == null)
 		{
-			Console.WriteLine(command + ": " + path + " not found");
+			Engine.log.WriteLine(command + ": " + path + " not found");
 			return null;
 		}
 		dfControl modal = dfGUIManager.GetModalControl();
@@ -192,7 +192,7 @@ public static class DFHost
 			: null;
 		if (refusal != null)
 		{
-			Console.WriteLine(command + ": " + path + refusal);
+			Engine.log.WriteLine(command + ": " + path + refusal);
 			return null;
 		}
 		return c;

@@ -342,6 +342,7 @@ public class JobsMapTests
 		Gui("OK");
 		Run("wait 1");
 		Assert.Equal("SS/e1\nSS/e2", File.ReadAllText(playList).Replace("\r", "").Trim());
+		Settings.isFullVersion = false;
 	}
 
 	[Fact]
