@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -22,7 +21,7 @@ public class BoardBallsTests
 		"BallTest1", "BallTest2", "digger_col_body", "Jellyfish_Colored", "Rolling-Body", "bomber_dress_mesh",
 		"bomber_magic_ball", "tail" };
 
-	static BoardBalls MakeBoard(string level)
+	internal static BoardBalls MakeBoard(string level)
 	{
 		Engine.Reset();
 		BoardData boardData = new BoardData("test");
@@ -43,6 +42,7 @@ public class BoardBallsTests
 			cells = board.AddComponent<BoardCells>();
 			cells.prefabCell = Engine.CreatePrefab("Cell", go => { go.AddComponent<BoxCollider>(); go.AddComponent<CellView>(); })
 				.GetComponent<CellView>();
+			cells.prefabWall = Engine.CreatePrefab("Wall", null);
 			CellObjectSystem cos = board.AddComponent<CellObjectSystem>();
 			cos.cellBase = cos.cellDecorMain = cos.cellDecorRare = new GameObject[0];
 			cells.cellObjectSystem = cos;
@@ -250,14 +250,7 @@ public class BoardBallsTests
 
 	static void BootToMap()
 	{
-		s_host = new GameHost(TextWriter.Null);
-		TestData.Fresh();
-		s_host.Boot(false);
-		for (int i = 0; i < 100 && (MenuController.instance == null || ! MenuController.instance.isMapScreen); i++)
-		{
-			s_host.Execute("frames 10");
-			Thread.Sleep(20);
-		}
+		s_host = TestData.BootToMap(TextWriter.Null);
 		Assert.True(MenuController.instance.isMapScreen);
 	}
 

@@ -1,59 +1,19 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The game board's cells (BoardCells): built from a level text, arrow groups sliding and turning, the saved cells
-/// coming back. The board is bare: BoardCells and BoardBalls on an object tagged "Board", a GameController that
-/// never wakes, linked as GameController.Awake and CommonSpace.Init would link them.
+/// coming back, on a bare board.
 /// </summary>
 [Collection("Engine")]
 public class BoardCellsTests
 {
+	/// <summary>The bare board of BoardBallsTests.</summary>
 	static BoardCells MakeBoard(string level, out BoardBalls balls)
 	{
-		Engine.Reset();
-		BoardData boardData = new BoardData("test");
-		boardData.FromString(level);
-
-		BoardCells cells = null;
-		BoardBalls boardBalls = null;
-		GameController gc = null;
-		Engine.Build(() =>
-		{
-			new GameObject("Main Camera").AddComponent<Camera>().gameObject.tag = "MainCamera";
-			GameObject gcObject = new GameObject("GameController");
-			gcObject.SetActive(false);
-			gc = gcObject.AddComponent<GameController>();
-
-			GameObject board = new GameObject("Board");
-			board.tag = "Board";
-			cells = board.AddComponent<BoardCells>();
-			boardBalls = board.AddComponent<BoardBalls>();
-			cells.prefabCell = Engine.CreatePrefab("Cell", go => { go.AddComponent<BoxCollider>(); go.AddComponent<CellView>(); })
-				.GetComponent<CellView>();
-			cells.prefabWall = Engine.CreatePrefab("Wall", null);
-			CellObjectSystem cos = board.AddComponent<CellObjectSystem>();
-			cos.cellBase = cos.cellDecorMain = cos.cellDecorRare = new GameObject[0];
-			cells.cellObjectSystem = cos;
-		});
-		Link(CommonSpace.instance, "m_gameController", gc);
-		Link(gc, "m_boardData", boardData);
-		Link(gc, "m_boardCells", cells);
-		Link(gc, "m_boardBalls", boardBalls);
-
-		// as GameController.CreateGame
-		boardBalls.Clear();
-		boardBalls.InitNewGame();
-		cells.Create();
-		balls = boardBalls;
-		return cells;
-	}
-
-	static void Link(object target, string field, object value)
-	{
-		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+		balls = BoardBallsTests.MakeBoard(level);
+		return balls.boardCells;
 	}
 
 	const string Head = "type=Shapes\nkind=Plates\n";

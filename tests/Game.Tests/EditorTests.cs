@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -16,15 +15,7 @@ public class EditorTests
 
 	static void OpenEditor()
 	{
-		s_host = new GameHost(TextWriter.Null);
-		TestData.Fresh();
-		s_host.Boot(false);
-		// the boot waits for the server backup, read on another thread
-		for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
-		{
-			s_host.Execute("frames 10");
-			Thread.Sleep(20);
-		}
+		s_host = TestData.BootToMap(TextWriter.Null);
 		MenuController.instance.ShowEditor(false);
 		Engine.RunFrames(2);
 	}

@@ -25,22 +25,7 @@ public class JobsMapTests
 	static void Boot(bool fresh, Action setup)
 	{
 		s_log = new StringWriter();
-		s_host = new GameHost(s_log);
-		if (fresh)
-		{
-			TestData.Fresh();
-		}
-		s_host.Boot(false);
-		if (setup != null)
-		{
-			setup();
-		}
-		// the boot waits for the server backup, read on another thread
-		for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
-		{
-			Run("frames 10");
-			Thread.Sleep(20);
-		}
+		s_host = TestData.BootToMap(s_log, fresh, setup);
 		Run("wait 6");
 	}
 

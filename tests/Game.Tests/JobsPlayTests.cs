@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -24,21 +23,7 @@ public class JobsPlayTests
 	/// <summary>Boots (on a new save when fresh) with that many levels passed and waits for the map.</summary>
 	static void Boot(bool fresh, int passed)
 	{
-		s_host = new GameHost(TextWriter.Null);
-		if (fresh)
-		{
-			TestData.Fresh();
-		}
-		s_host.Boot(false);
-		if (fresh)
-		{
-			Backup.instance.passedLevel = passed;
-		}
-		for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
-		{
-			Run("frames 10");
-			Thread.Sleep(20);
-		}
+		s_host = TestData.BootToMap(TextWriter.Null, fresh, () => { if (fresh) Backup.instance.passedLevel = passed; });
 		Run("wait 6");
 	}
 

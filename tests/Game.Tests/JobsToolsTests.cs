@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -17,15 +16,7 @@ public class JobsToolsTests
 
 	static void Boot()
 	{
-		s_host = new GameHost(TextWriter.Null);
-		TestData.Fresh();
-		s_host.Boot(false);
-		// the boot waits for the server backup, read on another thread
-		for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
-		{
-			s_host.Execute("frames 10");
-			Thread.Sleep(20);
-		}
+		s_host = TestData.BootToMap(TextWriter.Null);
 	}
 
 	static string Run(string command)

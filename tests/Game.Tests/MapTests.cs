@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -81,16 +80,9 @@ public class MapTests
 		int passed = Backup.instance.passedLevel;
 		try
 		{
-			GameHost host = new GameHost(TextWriter.Null);
-			TestData.Fresh();
-			host.Boot(false);
 			// every built-in level passed, so the current level is one past the last
-			Backup.instance.passedLevel = new BoardDataAsset(GameType.Shapes, GameKind.Survival).LoadPlayList().Trim().Split('\n').Length;
-			for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
-			{
-				host.Execute("frames 10");
-				Thread.Sleep(20);
-			}
+			GameHost host = TestData.BootToMap(TextWriter.Null, true, () => Backup.instance.passedLevel =
+				new BoardDataAsset(GameType.Shapes, GameKind.Survival).LoadPlayList().Trim().Split('\n').Length);
 			if (CommonSpace.instance.livesSystem.lives == 0)
 			{
 				CommonSpace.instance.livesSystem.AddBoughtLife(1);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -17,16 +16,7 @@ public class SceneTests
 	/// <summary>Boots with that many levels passed and waits for the map to settle on the current level.</summary>
 	static void BootToMap(int passed)
 	{
-		s_host = new GameHost(TextWriter.Null);
-		TestData.Fresh();
-		s_host.Boot(false);
-		Backup.instance.passedLevel = passed;
-		// the boot waits for the server backup, read on another thread
-		for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
-		{
-			s_host.Execute("frames 10");
-			Thread.Sleep(20);
-		}
+		s_host = TestData.BootToMap(TextWriter.Null, true, () => Backup.instance.passedLevel = passed);
 		if (CommonSpace.instance.livesSystem.lives == 0)
 		{
 			CommonSpace.instance.livesSystem.AddBoughtLife(1);

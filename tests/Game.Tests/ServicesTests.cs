@@ -52,14 +52,7 @@ public class ServicesTests
 
 	static void BootToMap()
 	{
-		GameHost host = new GameHost(TextWriter.Null);
-		TestData.Fresh();
-		host.Boot(false);
-		for (int i = 0; i < 100 && (MenuController.instance == null || !MenuController.instance.isMapScreen); i++)
-		{
-			host.Execute("frames 10");
-			Thread.Sleep(20);
-		}
+		TestData.BootToMap(TextWriter.Null);
 		Assert.True(MenuController.instance.isMapScreen);
 	}
 
