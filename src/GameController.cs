@@ -3177,7 +3177,7 @@ public class GameController : MonoBehaviour
                     // Turns the score index into the GUI counter index by skipping colors with no
                     // target and the missing common slot, e.g. score 2 with targets {0,4,3} and no
                     // common gives 2+1-1-1 = 1.
-                    for (int j = i; j >= 1; j--)
+                    for (int j = i - 1; j >= 0; j--)
                     {
                         if (m_scoreValues.playerTargets[j] == 0)
                         {
