@@ -284,7 +284,8 @@ public class JobsMapTests
 	public void Job9_PlayListEditor_BehindTheGate_InsertsAndDeletes_AndCancelKeepsThePlayList()
 	{
 		Boot(true, () => Backup.instance.passedLevel = 1);
-		string root = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA"), "sdcard", "ColorLines");
+		// the editable files' folder, as BoardDataFile finds it
+		string root = Path.GetDirectoryName(new BoardDataFile(GameType.Shapes, GameKind.Survival).GetBoardDataBaseDir().TrimEnd('/'));
 		Directory.CreateDirectory(Path.Combine(root, "bd", "SS"));
 		Directory.CreateDirectory(Path.Combine(root, "map"));
 		string level = new BoardDataAsset(GameType.Shapes, GameKind.Survival).LoadLevelDataRaw("SS/level08");

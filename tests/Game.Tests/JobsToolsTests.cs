@@ -43,7 +43,7 @@ public class JobsToolsTests
 
 	static string LevelDir
 	{
-		get { return Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA"), "sdcard", "ColorLines", "bd", "LS"); }
+		get { return new BoardDataFile(GameType.Lines, GameKind.Survival).GetBoardDataDir(); }
 	}
 
 	/// <summary>A built-in level saved as an editable one under another name.</summary>
@@ -59,7 +59,7 @@ public class JobsToolsTests
 
 	static void WritePlayList(string text)
 	{
-		string dir = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA"), "sdcard", "ColorLines", "map");
+		string dir = Path.Combine(Path.GetDirectoryName(LevelDir.TrimEnd('/')), "..", "map");
 		Directory.CreateDirectory(dir);
 		File.WriteAllText(Path.Combine(dir, "playlist.txt"), text);
 	}
