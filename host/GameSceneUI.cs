@@ -34,7 +34,14 @@ public static partial class Scenes
 		Ui(ui, @"
 MainMenu panel @0,0,W,H +MainMenuEvents
   ButtonMap button @190,400,300,90 ""Map""
-  ButtonLevels button @190,520,300,90 ""Levels""");
+  ButtonLevels button @190,520,300,90 ""Levels""
+  ButtonLS button @20,660,310,70 ""Lines Survival""
+  ButtonLT button @20,740,310,70 ""Lines Terminator""
+  ButtonLP button @20,820,310,70 ""Lines Plates""
+  ButtonSS button @350,660,310,70 ""Shapes Survival""
+  ButtonST button @350,740,310,70 ""Shapes Terminator""
+  ButtonSP button @350,820,310,70 ""Shapes Plates""
+  ButtonSF button @350,900,310,70 ""Shapes Figures""");
 
 		Ui(ui, @"
 LevelsMenu panel @0,0,W,H +DFLevelsMenuEvents
@@ -237,7 +244,7 @@ Game panel @0,0,W,H +DFGameEvents +DFSpriteArrowDown
     LabelInfo label @0,0,300,60
     PanelButtons panel @300,0,380,60
       ButtonBack button @0,0,60,60
-      ButtonEdit button @64,0,60,60
+      ButtonEdit button @64,0,60,60 ""Edit""
       ButtonHelp button @128,0,60,60
       ButtonPlay button @192,0,60,60
       ButtonShop button @256,0,60,60 ""Shop""

@@ -324,6 +324,10 @@ public class MenuController : MonoBehaviour
 			ReturnToGame (isMapGame);
 			Beep ();
 		}
+
+		// The bar's titles and buttons follow the full version and the game just set up.
+		DFBottomBar bottomBar = m_dfGame.GetComponentInChildren<DFBottomBar>();
+		bottomBar.UpdateVisibilityAndTitles ();
 	}
 
 	public void ShowShop(bool isMapGame)

@@ -121,9 +121,10 @@ public class JobsToolsTests
 		Assert.True(MenuController.instance.isGameScreen);
 		Assert.Equal(board, Run("board"));
 
-		// another type and kind: its levels, the tutorial marked
-		Settings.instance.GetMenuData().SetGameTypeKind(GameType.Shapes, GameKind.Survival);
-		MenuController.instance.ShowLevelMenu();
+		// another type and kind, picked in the main menu: its levels, the tutorial marked
+		MenuController.instance.ShowMainMenu();
+		Assert.Equal("", Run("click MainMenu/ButtonSS"));
+		Run("click MainMenu/ButtonLevels");
 		Run("frames 20");
 		Assert.Equal(new[] { "<T> level01", "level08", "level08b" }, main.Items);
 	}
@@ -161,6 +162,16 @@ public class JobsToolsTests
 		Gui(item.Groups[1].Value);
 		Assert.Equal("LS/two", Editor.levelName);
 		Assert.Equal(9, Editor.boardData.rows);
+
+		// the type and kind picked in the main menu: new levels are of that pair
+		MenuController.instance.ShowMainMenu();
+		Assert.Equal("", Run("click MainMenu/ButtonSF"));
+		MenuController.instance.ShowEditor(false);
+		Engine.RunFrames(2);
+		Gui("Create");
+		Run("guitext 0 fig");
+		Gui("Save");
+		Assert.True(File.Exists(Path.Combine(new BoardDataFile(GameType.Shapes, GameKind.Figures).GetBoardDataDir(), "fig.txt")));
 	}
 
 	[Fact]
@@ -228,6 +239,8 @@ public class JobsToolsTests
 	public void MainMenuAndShop_LeadWhereTheirButtonsSay()
 	{
 		Boot();
+		// what the gate's code turns on (DFMapEvents.OnCodeChanged), once the game's bar is built
+		Settings.isFullVersion = true;
 		MenuController.instance.ShowMainMenu();
 		Run("click MainMenu/ButtonLevels");
 		Assert.Contains("screen: LevelMenu", Run("show"));
@@ -240,12 +253,12 @@ public class JobsToolsTests
 		Run("frames 20");
 		PlayFromLevelsMenu(0);
 		string board = Run("board");
-		// the Shop button of the game's bar
-		MenuController.instance.ShowShop(false);
+		Assert.Contains("ButtonHelp (dfButton) \"Restart\"", Run("show"));
+		Run("click Game/PanelBottomBar/PanelButtons/ButtonShop");
 		Assert.Contains("screen: Shop", Run("show"));
 		Run("click Shop/ButtonBack");
 		Assert.True(MenuController.instance.isGameScreen);
-		MenuController.instance.ShowShop(false);
+		Run("click Game/PanelBottomBar/PanelButtons/ButtonShop");
 		Run("key Escape");
 		Run("frames 10");
 		Assert.True(MenuController.instance.isGameScreen);
