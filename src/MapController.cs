@@ -418,11 +418,11 @@ public class MapController : MonoBehaviour
         m_halfMaps[0].cycle = -1;
         m_halfMaps[1].cycle = -1;
         int cycle = m_model.GetCycle(level);
+        string checkPointName = m_model.GetCheckPointNameInCycle(cycle, level);
+        m_mapGround.transform.localRotation = GetMapRotationForCheckPoint(checkPointName);
         UpdateCycleCountersForCurrentRotation(cycle);
         ChangeHalf(2, m_cycleCounter_1, level);
         ChangeHalf(1, m_cycleCounter_2, level);
-        string checkPointName = m_model.GetCheckPointNameInCycle(cycle, level);
-        m_mapGround.transform.localRotation = GetMapRotationForCheckPoint(checkPointName);
     }
 
     /// <summary>
@@ -1049,16 +1049,14 @@ public class MapController : MonoBehaviour
     }
 
     /// <summary>
-    /// Maps a half to a lap, with one step of wrap-around: 0 becomes the last lap and m_cycleCount
-    /// + 1 becomes lap 1. Any other value outside 1..m_cycleCount is ignored, and the half is left
-    /// as it was.
+    /// Maps a half to a lap, wrapping round: 0 becomes the last lap, m_cycleCount + 1 lap 1 and
+    /// m_cycleCount + 2 lap 2 (lap 1 when there is one lap), as a drag can leave the half counters
+    /// two laps on from the lap counter.
     /// </summary>
     private void ChangeHalf(int halfNum, int cycleNum, int level)
     {
-        if (cycleNum == 0)
-            cycleNum = m_cycleCount;
-        else if (cycleNum == m_cycleCount + 1)
-            cycleNum = 1;
+        if (m_cycleCount > 0)
+            cycleNum = ((cycleNum - 1) % m_cycleCount + m_cycleCount) % m_cycleCount + 1;
         if (cycleNum > 0 && cycleNum <= m_cycleCount)
         {
             UpdateHalfCheckpoints(halfNum, cycleNum, level);

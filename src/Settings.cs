@@ -9,13 +9,13 @@ public class Settings
     /// </summary>
     public static bool isPlayerVersion = true;
     /// <summary>
-    /// Developer tools; turned on only by the passwords below, which this build does not have.
+    /// Developer tools; turned on only by the map's code pad: fullVersionPwd has no value in this build.
     /// </summary>
     public static bool isFullVersion = false;
     public static bool isShowInfo = true;
     public static readonly string fullVersionPwd;
-    public static readonly string resetMapPwd;
-    public static readonly string introPwd;
+    public static readonly string resetMapPwd = "1414";
+    public static readonly string introPwd = "2718";
 
     private const string SETUP_3 = "3";
 

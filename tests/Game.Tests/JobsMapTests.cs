@@ -237,6 +237,9 @@ public class JobsMapTests
 		Run("wait 4");
 		Assert.True(MenuController.instance.isGameScreen);
 		Assert.Equal(1, CommonSpace.instance.gameController.levelNum);
+		Run("key Escape");
+		Run("wait 4");
+		Assert.Contains("point_1 level 1 current", Run("show"));
 	}
 
 	static void Gui(string text)
@@ -261,7 +264,8 @@ public class JobsMapTests
 		Run("tap 10 795");
 		Run("tap 10 795");
 		Assert.True(IsShown("MapMenu/PanelPwd"));
-		Run("type MapMenu/PanelPwd/TextboxPwd abc");
+		Run("type MapMenu/PanelPwd/TextboxPwd 314159");
+		Assert.True(IsShown("MapMenu/PanelPwd"));
 		Run("click MapMenu/PanelPwd/ButtonClosePwd");
 		Assert.False(Settings.isFullVersion);
 
@@ -278,6 +282,14 @@ public class JobsMapTests
 		Assert.Equal(0, Backup.instance.passedLevel);
 		Assert.Contains("map: current level 1", Run("show"));
 		Assert.False(Settings.isFullVersion);
+
+		Run("tap 10 795");
+		Run("tap 10 795");
+		Run("tap 10 795");
+		Run("type MapMenu/PanelPwd/TextboxPwd 2718");
+		Run("wait 1");
+		Assert.False(IsShown("MapMenu/PanelPwd"));
+		Assert.Equal(new BoardDataAsset(GameType.Shapes, GameKind.Survival).LoadMapIntro()[0].Trim(), Map("PanelTutorText/LabelText").GetComponent<dfLabel>().Text.Trim());
 	}
 
 	[Fact]
@@ -328,6 +340,15 @@ public class JobsMapTests
 		Gui("OK");
 		Run("wait 1");
 		Assert.Equal("SS/e1\nSS/e2", File.ReadAllText(playList).Replace("\r", "").Trim());
+
+		Run("drag 240 250 240 600");
+		Run("wait 3");
+		Run("tap " + PointAt(Run("show"), "point_3"));
+		Run("wait 1");
+		Gui("Set");
+		Gui("SS/e3");
+		Run("wait 1");
+		Assert.Contains("point_3 level 3", Run("show"));
 		Settings.isFullVersion = false;
 	}
 
