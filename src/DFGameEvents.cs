@@ -408,12 +408,19 @@ public class DFGameEvents : MonoBehaviour {
 	#endregion
 	#region Common
 	public void ShowHelp(string help) {
+		// Once a help text was shown, the next tap ends help mode and gives the turn back.
+		if (m_helpClicks > 0) {
+			help = null;
+			CommonSpace.instance.gameController.state = GameState.PLAYER_IDLE_START;
+		}
 		if (help == null || help.Length == 0) {
 			ShowLabelHelp(false);
 		} else {
 			m_labelHelp.Text = help;
 			ShowLabelHelp(true);
+			m_helpClicks++;
 		}
+		m_panel.Find<dfPanel>("PanelBottomBar").GetComponent<DFBottomBar>().ShowInfo();
 	}
 	
 	public int helpClicks {

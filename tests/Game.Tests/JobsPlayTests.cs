@@ -264,6 +264,15 @@ public class JobsPlayTests
 		Run("cell " + ABall());
 		Run("wait 1");
 		Assert.Equal("Colored ball. ", Text("Game/LabelHelp"));
+		Assert.Equal("Click somewhere to continue playing", Text("Game/PanelBottomBar/LabelInfo"));
+		string ball = ABall();
+		Run("cell " + ball);
+		Run("wait 1");
+		Assert.False(IsShown("Game/LabelHelp"));
+		Run("cell " + ball);
+		Run("cell " + (ball[0] == '3' ? "4" : "3") + " 3");
+		Run("wait 3");
+		Assert.Equal(24, Moves);
 	}
 
 	[Fact]
