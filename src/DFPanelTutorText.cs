@@ -13,6 +13,7 @@ public class DFPanelTutorText : MonoBehaviour
 	private const string LabelText = "LabelText";
 	private const string ButtonContinue = "ButtonContinue";
 	private const string WizardPoint = "WizardPoint";
+	private const string PanelMask = "PanelMask";
 
 	public GameObject avatarWizardPrefab;
 
@@ -42,6 +43,8 @@ public class DFPanelTutorText : MonoBehaviour
 		m_panel = GetComponent<dfPanel>();
 		m_labelText = m_panel.Find<dfLabel>(LabelText);
 		m_buttonContinue = m_panel.Find(ButtonContinue);
+		// The shown Continue goes on as a tap on the game's mask does.
+		m_buttonContinue.Click += (control, args) => m_panel.Parent.Find(PanelMask).DoClick();
 		m_wizardPoint = m_panel.Find(WizardPoint);
 		m_startPosition = m_panel.RelativePosition;
 		m_buttonContinue.Hide();

@@ -334,7 +334,7 @@ public class JobsPlayTests
 		Run("click Game/LevelIntro/ButtonPlay");
 		WaitFor(GameState.TUTOR_PLAYER_STEP_INFO_IDLE);
 		Assert.True(MenuController.instance.dfGame.Find("PanelMask").IsVisible);
-		Run("click Game/PanelMask");
+		Run("click Game/PanelTutorText/ButtonContinue");
 		WaitFor(GameState.TUTOR_PLAYER_SELECT_INVENTORY);
 		Run("cell 2 0");
 		Assert.Equal(GameState.TUTOR_PLAYER_SELECT_INVENTORY, Game.state);
