@@ -743,7 +743,7 @@ public class GameController : MonoBehaviour
                             //End custom backoffice scenario
 
                             m_isTutorial = false;
-                            m_state = show_intro ? GameState.GAME_INFO_GAME_IDLE : GameState.GAME_IDLE; 
+                            m_state = GameState.PLAYER_IDLE_START;
                             InitAvatarWizard(false);
                             m_dfGameEvents.HideTutorialText();
                             // Can move the state to OPPONENT_STEP when the player has no movable

@@ -222,6 +222,15 @@ public class JobsToolsTests
 		{
 			Assert.Null(Game.boardBalls.GetBallModel(2, c));
 		}
+		// the level goes on as free play: a move is taken
+		WaitFor(GameState.PLAYER_IDLE);
+		string board = Run("board");
+		Match ball = Regex.Match(board, "^ *(\\d+)  ((?:\\S )*?)[a-z]", RegexOptions.Multiline);
+		Match free = Regex.Match(board, "^ *(\\d+)  ((?:\\S )*?)\\.", RegexOptions.Multiline);
+		Run("cell " + ball.Groups[1].Value + " " + ball.Groups[2].Value.Length / 2);
+		Run("cell " + free.Groups[1].Value + " " + free.Groups[2].Value.Length / 2);
+		Run("wait 3");
+		Assert.Equal(29, Game.GetScoreValues().playerTotalMoves);
 	}
 
 	[Fact]
