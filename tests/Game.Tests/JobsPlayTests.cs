@@ -264,6 +264,15 @@ public class JobsPlayTests
 		Run("cell " + ABall());
 		Run("wait 1");
 		Assert.Equal("Colored ball. ", Text("Game/LabelHelp"));
+		Assert.Equal("Click somewhere to continue playing", Text("Game/PanelBottomBar/LabelInfo"));
+		string ball = ABall();
+		Run("cell " + ball);
+		Run("wait 1");
+		Assert.False(IsShown("Game/LabelHelp"));
+		Run("cell " + ball);
+		Run("cell " + (ball[0] == '3' ? "4" : "3") + " 3");
+		Run("wait 3");
+		Assert.Equal(24, Moves);
 	}
 
 	[Fact]
@@ -325,7 +334,7 @@ public class JobsPlayTests
 		Run("click Game/LevelIntro/ButtonPlay");
 		WaitFor(GameState.TUTOR_PLAYER_STEP_INFO_IDLE);
 		Assert.True(MenuController.instance.dfGame.Find("PanelMask").IsVisible);
-		Run("click Game/PanelMask");
+		Run("click Game/PanelTutorText/ButtonContinue");
 		WaitFor(GameState.TUTOR_PLAYER_SELECT_INVENTORY);
 		Run("cell 2 0");
 		Assert.Equal(GameState.TUTOR_PLAYER_SELECT_INVENTORY, Game.state);
