@@ -18,7 +18,7 @@ public class DBParse
     private int m_isLongOpMyObject = 0;
     private int m_isLongOpMyScores = 0;
 
-    private int m_isScoreUpdated = 0;
+    private int m_isScoreUpdated = 1;
     private int m_isScoresRequesting = 0;
     private int m_isLevelScoresRequesting = 0;
 

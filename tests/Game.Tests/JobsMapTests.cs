@@ -463,11 +463,21 @@ public class JobsMapTests
 		string player = Environment.GetEnvironmentVariable("GAME_PLAYER");
 		try
 		{
+			// a win while signed out is kept as pending; signed in on the same device, the retry sends it
+			Environment.SetEnvironmentVariable("GAME_PLAYER", null);
+			WinTutorialLevel1();
+			Run("click Game/PanelWin/ButtonMap");
+			Run("wait 5");
+			string parse = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA"), "parse.json");
+			Assert.DoesNotContain("GameData", File.ReadAllText(parse));
 			Environment.SetEnvironmentVariable("GAME_PLAYER", "p-" + Guid.NewGuid().ToString("N"));
-			Boot(true, () => Backup.instance.passedLevel = 4);
-			WaitFor(() => s_log.ToString().Contains("DBParse.CreateMyObject SUCCESS"));
+			Boot(false, null);
+			Run("wait 300");
+			JsonNode row = JsonNode.Parse(File.ReadAllText(parse))["GameData"][0];
+			Assert.Equal("1 3", row["lvl"] + " " + row["stars"]);
+			Backup.instance.passedLevel = 4;
 			CommonSpace.instance.UpdateSocial();
-			WaitFor(() => s_log.ToString().Contains("DBParse.SaveLevel OK"));
+			WaitFor(() => s_log.ToString().Contains("DBParse.SaveLevel OK: " + Environment.GetEnvironmentVariable("GAME_PLAYER") + ", 4,"));
 			Run("click MapMenu/PanelBottomBarMain/PanelRightMenu/ButtonMenu");
 			Run("wait 1");
 			Run("click MapMenu/PanelBottomBarMain/PanelRightMenu/SpriteBg/Button1");
