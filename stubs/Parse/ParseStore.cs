@@ -28,8 +28,8 @@ namespace Parse
 
 		/// <summary>
 		/// Runs a request on a worker thread and returns its task once it has finished there, so what it
-		/// answers does not depend on how fast the frames run. The caller's continuation still runs on a
-		/// worker thread, as with the service.
+		/// answers does not depend on how fast the frames run. A continuation the game attaches in a frame
+		/// runs when that frame is over (UnityEngine.MainThread); one attached elsewhere, on a worker thread.
 		/// </summary>
 		internal static Task Request(Action work)
 		{

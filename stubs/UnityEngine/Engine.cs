@@ -10,7 +10,8 @@ namespace UnityEngine
 	/// What the engine does around the game's scripts, driven by a host (not an engine type).
 	/// The host registers scenes (named builders) and resources, loads a scene, sets the input and runs frames.
 	/// A frame: time += 1/30 s; mouse messages; Start; Update; Invoke and coroutines; LateUpdate; OnGUI;
-	/// WaitForEndOfFrame coroutines; destruction; a pending scene load.
+	/// WaitForEndOfFrame coroutines; destruction; a pending scene load; then the continuations of tasks the frame's code
+	/// attached (MainThread).
 	/// Objects built inside a scene builder wake (Awake, OnEnable) when the builder returns; objects built inside
 	/// CreatePrefab are assets: never found, updated or woken, only copied by Instantiate.
 	/// </summary>
@@ -118,7 +119,7 @@ namespace UnityEngine
 
 		public static void RunFrames(int count)
 		{
-			for (int i = 0; i < count && !quitRequested; i++) Frame();
+			for (int i = 0; i < count && !quitRequested; i++) MainThread.Run(Frame);
 		}
 
 		/// <summary>One frame of the player loop.</summary>
@@ -186,7 +187,7 @@ namespace UnityEngine
 		public static void SetGuiText(int index, string text) { GUI.SetField(index, text); }
 
 		/// <summary>Sends OnApplicationPause(paused) to every active script.</summary>
-		public static void Pause(bool paused) { SendToAll("OnApplicationPause", paused); }
+		public static void Pause(bool paused) { MainThread.Run(() => SendToAll("OnApplicationPause", paused)); }
 
 		internal static void SendToAll(string methodName, object arg)
 		{
