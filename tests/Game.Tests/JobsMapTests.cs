@@ -8,9 +8,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The shell, the map and the services (jobs 2-9 and 21-27) from the boot, through the host's commands: the splash, the
-/// back key, pause and resume, the drum, playing from the map, the progress after a win, the intro, the code pad and the
-/// playlist editor, rubies, lives, gifts, sound, the cloud progress and the analytics events.
+/// The shell, the map and the services (jobs 2-9, 16 and 21-27) from the boot, through the host's commands: the splash,
+/// the back key, pause and resume, the drum, playing from the map, the win dialog and the progress after a win, the intro,
+/// the code pad and the playlist editor, rubies, lives, gifts, sound, the cloud progress, the server backup and the
+/// analytics events.
 /// </summary>
 [Collection("Engine")]
 public class JobsMapTests
@@ -332,18 +333,35 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job21_Rubies_TheBestPerLevelIsKept_AndTheMapCountsTheFreeOnes()
+	public void Job16_TheWinShowsLevelScoreAndBest_TheFrontierGivesItsBooster_AndNextOpensTheNextLevel()
 	{
-		Boot(true, () => Backup.instance.passedLevel = 3);
-		LevelsRubySystem rubies = CommonSpace.instance.levelsRubySystem;
-		rubies.SaveLevelAndAddRubies(2, 900, 2);
-		rubies.SaveLevelAndAddRubies(2, 500, 1);
-		Assert.Equal(2, rubies.GetStarsForLevel(2));
-		Assert.Equal(900, rubies.GetLevelScore(2).score);
-		MenuController.instance.ShowMap();
-		Run("wait 2");
-		Assert.Equal("2/6", Map("LabelProgress").GetComponent<dfLabel>().Text);
-		Assert.Contains("point_2 level 2 unlocked rubies to win " + (rubies.GetMaxRubies(2) - 2), Run("show"));
+		WinTutorialLevel1();
+		Assert.Equal("Level 1", Find("Game/PanelWin/LabelName").GetComponent<dfLabel>().Text);
+		Assert.Equal("950", Find("Game/PanelWin/PanelScore/LabelScore").GetComponent<dfLabel>().Text);
+		Assert.Equal("950", Find("Game/PanelWin/PanelLastScore/LabelScore").GetComponent<dfLabel>().Text);
+		Assert.Equal(2, Inventory.instance.CountOf(InventoryType.Hammer));
+		Run("click Game/PanelWin/ButtonNext");
+		Run("wait 8");
+		Assert.True(IsShown("Game/LevelIntro"));
+		Assert.Equal(2, CommonSpace.instance.gameController.levelNum);
+	}
+
+	[Fact]
+	public void Job21_TheScoreBarMarksTheRubiesLeft_AndAfterTheWinTheMapShowsTheBestAndTheFreeOnes()
+	{
+		WinTutorialLevel1();
+		Assert.False(IsShown("Game/ProgressScore/Star3"));
+		Assert.True(IsShown("Game/ProgressScore/Star4"));
+		Assert.True(IsShown("Game/ProgressScore/Sign4"));
+		Run("click Game/PanelWin/ButtonMap");
+		Run("wait 8");
+		Assert.Equal(3, CommonSpace.instance.levelsRubySystem.GetStarsForLevel(1));
+		Assert.Contains("point_1 level 1 unlocked rubies to win 1", Run("show"));
+		Assert.Equal("3/6", Map("LabelProgress").GetComponent<dfLabel>().Text);
+		// a worse replay keeps the best
+		CommonSpace.instance.levelsRubySystem.SaveLevelAndAddRubies(1, 500, 1);
+		Assert.Equal(3, CommonSpace.instance.levelsRubySystem.GetStarsForLevel(1));
+		Assert.Equal(950, CommonSpace.instance.levelsRubySystem.GetScoreForLevel(1));
 	}
 
 	/// <summary>Moves a ball the board command shows to a free cell beside it (one a wall does not shut off).</summary>
@@ -500,5 +518,22 @@ public class JobsMapTests
 		Assert.Contains("[GA] design FNL:TUT:SRC:001 = 1", log);
 		Assert.Single(Regex.Matches(log, "PASS:TRY:001"));
 		Assert.Single(Regex.Matches(log, "s=TUTOR_END l=1"));
+	}
+
+	[Fact]
+	public void Job26_APauseBacksTheSaveUpOnTheServer_AndANewDeviceBootsIntoIt()
+	{
+		Boot(true, () => Backup.instance.passedLevel = 3);
+		Run("pause");
+		string store = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA"), "parse.json");
+		WaitFor(() => File.Exists(store) && File.ReadAllText(store).Contains("PASSED_LEVEL"));
+
+		string json = File.ReadAllText(store);
+		TestData.Fresh();
+		Directory.CreateDirectory(Environment.GetEnvironmentVariable("GAME_DATA"));
+		File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA"), "parse.json"), json);
+		Boot(false, null);
+		Assert.Equal(3, Backup.instance.passedLevel);
+		Assert.Contains("map: current level 4", Run("show"));
 	}
 }
