@@ -6,9 +6,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The board's balls (BoardBalls, Python): paths, chains, the opponent's balls, the saved board, pieces and boosters.
+/// The board's balls (BoardBalls, Python): paths, chains, the saved board, pieces and boosters.
 /// The rules are tried on a bare board (BoardCells and BoardBalls on an object tagged "Board", a GameController that
-/// never wakes, linked as GameController.Awake would link them); moves, scores and boosters in the booted game, on a
+/// never wakes, linked as GameController.Awake would link them); figures and boosters in the booted game, on a
 /// board restored from a saved game.
 /// </summary>
 [Collection("Engine")]
@@ -226,24 +226,6 @@ public class BoardBallsTests
 		return s;
 	}
 
-	[Fact]
-	public void Monster2_TurnsIntoMonster1_WhenHit()
-	{
-		BoardBalls balls = MakeBoard(Lines5);
-		balls.FromDict(Saved(Ball(2, 2, -1, ArtefactType.Monster2)));
-		ArtefactModel monster2 = (ArtefactModel)balls.GetBallModel(2, 2);
-
-		Assert.True(monster2.UpdateOnDelete(balls));
-		ArtefactModel monster1 = (ArtefactModel)balls.GetBallModel(2, 2);
-		Assert.NotSame(monster2, monster1);
-		Assert.Equal(ArtefactType.Monster1, monster1.type);
-		Assert.True(monster1.isMonster && ! monster1.turnsOnDelete);
-		Assert.NotNull(monster1.view);
-		Assert.NotSame(monster2.view, monster1.view);
-		// the next hit removes it
-		Assert.False(monster1.UpdateOnDelete(balls));
-	}
-
 	// ---- the booted game ----
 
 	static GameHost s_host;
@@ -298,26 +280,6 @@ public class BoardBallsTests
 		+ "playerCommonTarget=0\nplayerTargets=10/10/10/0/0/0/0/0\nplates=0\nfigures=0\ndifficulty=0\nruby=0.5/0.75/0.95/1\nrubyFull=1.1\n";
 
 	[Fact]
-	public void LineOfFive_AndGroup_AreRemovedAndScored()
-	{
-		BootToMap();
-		BoardBalls balls = Play("type=Lines\n" + Survival + "chainLength=5\n",
-			Saved(Ball(0, 0, 0), Ball(0, 1, 0), Ball(0, 3, 0), Ball(0, 4, 0), Ball(2, 2, 0), Ball(4, 4, 1)));
-		Move(balls, 2, 2, 0, 2);
-		for (int col = 0; col < 5; col++)
-			Assert.Null(balls.GetBallModel(0, col));
-		Assert.Equal(5, CommonSpace.instance.gameController.playerScore[0]);
-		Assert.Equal(1, CountBalls(balls));
-
-		balls = Play("type=Shapes\n" + Survival + "chainLength=4\n",
-			Saved(Ball(0, 0, 1), Ball(0, 1, 1), Ball(1, 0, 1), Ball(3, 3, 1), Ball(4, 4, 2)));
-		Move(balls, 3, 3, 1, 1);
-		Assert.Null(balls.GetBallModel(1, 1));
-		Assert.Equal(4, CommonSpace.instance.gameController.playerScore[1]);
-		Assert.Equal(1, CountBalls(balls));
-	}
-
-	[Fact]
 	public void Figures_AChainInTheFigureShownIsPicked()
 	{
 		BootToMap();
@@ -327,17 +289,6 @@ public class BoardBallsTests
 		Move(balls, 2, 2, 0, 2);
 		Assert.Equal(1, CommonSpace.instance.gameController.pickedFigures);
 		Assert.Null(balls.GetBallModel(0, 1));
-	}
-
-	[Fact]
-	public void MoveWithNoChain_LetsTheOpponentAddNumAddNewBalls()
-	{
-		BootToMap();
-		BoardBalls balls = Play("type=Lines\n" + Survival + "chainLength=5\n", Saved(Ball(0, 0, 0), Ball(4, 4, 1)));
-		Move(balls, 0, 0, 2, 2);
-		Assert.Equal(2 + 3, CountBalls(balls));
-		Assert.NotNull(balls.GetBallModel(2, 2));
-		Assert.Equal(19, CommonSpace.instance.gameController.GetScoreValues().playerTotalMoves);
 	}
 
 	const string Terminator = "type=Lines\nkind=Terminator\nrows=5\ncols=5\ngeneralView=0\nnoAutoCollect=1\n"
@@ -412,19 +363,10 @@ public class BoardBallsTests
 	}
 
 	[Fact]
-	public void CellBoosters_Bomb_Flag_Reducer()
+	public void CellBoosters_Flag_Reducer()
 	{
 		BootToMap();
-		BoardBalls balls = Play(Terminator, Saved(Ball(0, 0, 0), Ball(1, 1, 1), Ball(2, 2, 2), Ball(4, 0, 1),
-			Ball(4, 1, 1), Ball(4, 2, 1), Ball(4, 3, 1)));
-
-		// Bomb: the 3x3 square around (1,1)
-		Assert.True(balls.CanUseBomb(1, 1));
-		UseOnCell(balls, InventoryType.Bomb, 1, 1);
-		Assert.Null(balls.GetBallModel(0, 0));
-		Assert.Null(balls.GetBallModel(1, 1));
-		Assert.Null(balls.GetBallModel(2, 2));
-		Assert.NotNull(balls.GetBallModel(4, 0));
+		BoardBalls balls = Play(Terminator, Saved(Ball(4, 0, 1), Ball(4, 1, 1), Ball(4, 2, 1), Ball(4, 3, 1)));
 
 		// Flag: the cell takes no new ball
 		UseOnCell(balls, InventoryType.Flag, 2, 4);

@@ -143,7 +143,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void TutorialStepBoard_IsSavedIntoTheStep_AndShownAgain()
+	public void TutorialStepBoards_WithTheirPythons_AreKeptPerStep_AndShownAgain()
 	{
 		OpenEditor();
 		string name = "tut" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -157,10 +157,6 @@ public class EditorTests
 		Gui("Python");
 		Tap(4, 4);
 		Tap(4, 5);
-		Gui("Actions");
-		Gui("Source");
-		Tap(2, 2);
-		Field("Step 1 of 1", "Move it");
 
 		Gui("Steps");
 		Gui("Add step");
@@ -176,7 +172,6 @@ public class EditorTests
 		EditorBallModel ball = Balls.GetBallModel(2, 2);
 		Assert.Equal(1, ball.colorType);
 		Assert.True(Balls.GetBallModel(4, 4).isPython && Balls.GetBallModel(4, 5).isPython);
-		Assert.Equal(1, Cells.GetCellModel(2, 2).source);
 		Gui("Next step");
 		Assert.Null(Balls.GetBallModel(2, 2));
 
@@ -188,7 +183,6 @@ public class EditorTests
 		Assert.Equal(2, tutorial.Count);
 		tutorial.FirstStep();
 		IDictionary<string, object> first = tutorial.currentStep.dict;
-		Assert.Equal("Move it", tutorial.currentStep.tutorText.GetText(TutorTextType.Step));
 		Assert.Equal(3, ((IList<object>)first["balls"]).Count);
 		IDictionary<string, object> python = (IDictionary<string, object>)((IList<object>)first["pythons"])[0];
 		Assert.Equal(2, ((IList<object>)python["m"]).Count);

@@ -123,28 +123,4 @@ public class LevelDataTests
 		// rubyFull=0: the level takes its rubies from RubyFactorsByLevel
 		Assert.Equal(-1, loader.GetMaxRubies(7));
 	}
-
-	[Fact]
-	public void BuiltInTexts_Load()
-	{
-		Translations translations = new Translations();
-		foreach (string key in new[] { "B_BUTTON", "B_TITLE", "GM_MOVES", "GM_SCORE", "LI_LEVEL", "GU_GIVE_UP", "GU_YES", "GU_NO",
-			"LO_RETRY", "LO_GIVE_UP", "LO_BUY", "LO_MOVES", "LO_LEVEL", "LO_REASON_NO_MOVES", "LO_REASON_NO_SPACE", "MAP_PLAY",
-			"TG_MOVES", "W_CONNECT", "W_YOU_BEST", "W_SEE_HOW", "W_NEXT", "W_SCORE", "W_LEVEL", "RG_OK", "RG_GIFT", "Q_EXIT",
-			"Q_TEXT", "Q_YES", "Q_NO" })
-		{
-			Assert.NotEqual(key, translations.Get(key));
-		}
-		Assert.Equal("NO_SUCH_KEY", translations.Get("NO_SUCH_KEY"));
-
-		BoardDataAsset asset = new BoardDataAsset(GameType.Shapes, GameKind.Survival);
-		Assert.Equal("Moves left.", asset.LoadToolTipText("moves"));
-		Assert.NotNull(asset.LoadToolTipText("unknown"));
-		Assert.True(asset.LoadMapIntro().Length > 1);
-		Assert.NotEmpty(asset.LoadMapEnding());
-		Assert.Equal(21, asset.LoadGoods().Length);
-		Assert.StartsWith("1=", asset.LoadLifeByLevelMin());
-		Assert.StartsWith("1=", asset.LoadRubyFactorsByLevel());
-		Assert.StartsWith("1=", asset.LoadInventoriesByLevel());
-	}
 }

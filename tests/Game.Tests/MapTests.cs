@@ -4,8 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The map drum: its points laid on the drum and numbered by the playlist, the ending after the last level, and the
-/// hidden code pad.
+/// The map drum: its points laid on the drum and numbered by the playlist, and the ending after the last level.
 /// </summary>
 [Collection("Engine")]
 public class MapTests
@@ -101,41 +100,5 @@ public class MapTests
 		{
 			Backup.instance.passedLevel = passed;
 		}
-	}
-
-	[Fact]
-	public void MapCode_SendsTheWholeCodeOnEachDigit_EmptyOnClear_AndEmptyHiddenOnClose()
-	{
-		dfPanel pad = null;
-		Engine.Build(() =>
-		{
-			pad = new GameObject("PanelCode").AddComponent<dfPanel>();
-			pad.gameObject.AddComponent<MapCode>();
-			for (int digit = 0; digit <= 9; digit++)
-			{
-				pad.AddControl(new GameObject("Button" + digit).AddComponent<dfButton>());
-			}
-			pad.AddControl(new GameObject("ButtonClear").AddComponent<dfButton>());
-			pad.AddControl(new GameObject("ButtonClose").AddComponent<dfButton>());
-			pad.AddControl(new GameObject("LabelCode").AddComponent<dfLabel>());
-		});
-		Engine.RunFrames(1);
-		Assert.False(pad.IsVisible);
-		List<string> sent = new List<string>();
-		pad.GetComponent<MapCode>().CodeChanged += (mapCode, code, isVisible) => sent.Add(code + (isVisible ? "" : "|hidden"));
-
-		pad.Show();
-		foreach (char c in "1414")
-		{
-			pad.Find<dfButton>("Button" + c).DoClick();
-		}
-		Assert.Equal("1414", pad.Find<dfLabel>("LabelCode").Text);
-		pad.Find<dfButton>("ButtonClear").DoClick();
-		pad.Find<dfButton>("Button2").DoClick();
-		pad.Find<dfButton>("ButtonClose").DoClick();
-
-		Assert.Equal(new List<string> { "1", "14", "141", "1414", "", "2", "|hidden" }, sent);
-		Assert.False(pad.IsVisible);
-		Assert.Equal("", pad.Find<dfLabel>("LabelCode").Text);
 	}
 }

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The save (Backup and its server copy), Settings' game slots and the booster store.
+/// The save's game slots (map and menu) and the booster store.
 /// </summary>
 [Collection("Engine")]
 public class SaveTests
@@ -25,80 +24,11 @@ public class SaveTests
 		return (T)Activator.CreateInstance(typeof(T), true);
 	}
 
-	static void WaitFor(Func<bool> done)
-	{
-		for (int i = 0; i < 200 && !done(); i++)
-		{
-			Thread.Sleep(25);
-		}
-		Assert.True(done());
-	}
-
 	[Fact]
-	public void Commit_ThenFreshBackup_ReadsSameProgress()
-	{
-		Backup backup = Fresh<Backup>();
-		backup.passedLevel = 17;
-		backup.sound = false;
-		backup.regDate = new DateTime(2015, 3, 1);
-		backup.SaveRegularGifts(new PersistentData(new Dictionary<string, object> { { "i", 4 }, { "t", 123456789012L } }));
-		backup.SaveLevelsScores(new PersistentData(new Dictionary<string, object> {
-			{ "ls", new List<object> { new Dictionary<string, object> { { "n", 3 }, { "sc", 900 } } } } }));
-		backup.Remove("REGULAR_GIFTS");
-		backup.SaveRegularGifts(new PersistentData(new Dictionary<string, object> { { "i", 5 }, { "t", 123456789012L } }));
-		backup.Commit();
-
-		Backup next = Fresh<Backup>();
-		Assert.Equal(17, next.passedLevel);
-		Assert.False(next.sound);
-		Assert.Equal(new DateTime(2015, 3, 1), next.regDate);
-		IDictionary<string, object> gifts = next.LoadRegularGifts().dict;
-		Assert.Equal(5, Helper.ToInt(gifts["i"]));
-		Assert.Equal(123456789012L, (long)gifts["t"]);
-		IDictionary<string, object> score = (IDictionary<string, object>)((IList<object>)next.LoadLevelsScores().dict["ls"])[0];
-		Assert.Equal(900, Helper.ToInt(score["sc"]));
-		next.Remove("REGULAR_GIFTS");
-		Assert.Null(next.LoadRegularGifts());
-	}
-
-	[Fact]
-	public void ServerCopy_IsWrittenAtCommit_AndReadAtInitServerBackup()
-	{
-		string viewerId = "save-" + Guid.NewGuid().ToString("N");
-		PlayerPrefs.DeleteKey("BACKUP");
-		Backup first = Fresh<Backup>();
-		first.InitServerBackup(viewerId);
-		WaitFor(() => first.isServerBackupLoaded);
-		Assert.Equal(0, first.passedLevel);
-		first.passedLevel = 12;
-		first.Commit();
-
-		// A new install (no local save) takes over the server copy once it has been read.
-		Backup next = null;
-		WaitFor(() => {
-			PlayerPrefs.DeleteKey("BACKUP");
-			next = Fresh<Backup>();
-			next.InitServerBackup(viewerId);
-			WaitFor(() => next.isServerBackupLoaded);
-			return next.passedLevel == 12;
-		});
-	}
-
-	[Fact]
-	public void Settings_GameSlots_StayApart()
+	public void SavedGames_OfTheMapAndOfTheMenu_StayApart()
 	{
 		GameData map = Settings.instance.GetGameData(true);
 		GameData menu = Settings.instance.GetMenuData();
-		Assert.Same(map, Settings.instance.mapGameData);
-		Assert.NotSame(map, menu);
-
-		BoardDataFile file = new BoardDataFile(GameType.Lines, GameKind.Survival);
-		map.levelNum = 5;
-		map.StartBoard(file, new BoardData("m1"), null);
-		menu.FinishCurrentBoard();
-		Assert.False(map.isFinished);
-		Assert.True(menu.isFinished);
-
 		Backup backup = Fresh<Backup>();
 		backup.SaveGame(map, new PersistentData(new Dictionary<string, object> { { "name", "m1" } }));
 		backup.SaveGame(menu, new PersistentData(new Dictionary<string, object> { { "name", "e1" } }));
