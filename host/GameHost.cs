@@ -17,7 +17,7 @@ using UnityEngine;
 /// </code>
 /// Scenes and prefabs are registered with the engine stand-in: Engine.RegisterScene(name, builder),
 /// Engine.CreatePrefab(name, build) and Engine.RegisterResource(path, asset) (what Resources.Load finds).
-/// Input goes in through Engine.SetMouse / SetKey / SetTouches and Engine.PressGui / SetGuiText (IMGUI), frame by frame;
+/// Input goes in through Engine.SetMouse / SetKey and Engine.PressGui / SetGuiText (IMGUI), frame by frame;
 /// the commands below do that. Mouse coordinates are screen pixels from the bottom-left corner (Screen is 480x800).
 /// The GameScene files add their scene and their commands (cell, dragcell, board) and state lines for show through
 /// the partial methods below.

@@ -21,8 +21,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Loads a registered scene at the end of the frame.</summary>
-		public static void LoadLevel(string name) { Engine.RequestLoad(name); }
 		/// <summary>Loads a registered scene over some frames (progress rises to 0.9, then the scene loads).</summary>
 		public static AsyncOperation LoadLevelAsync(string name) { return Engine.RequestLoadAsync(name); }
 
@@ -96,10 +94,6 @@ namespace UnityEngine
 			Values()[key] = value;
 			Save();
 		}
-		public static void DeleteKey(string key)
-		{
-			if (Values().Remove(key)) Save();
-		}
 		public static void Save()
 		{
 			string json = JsonSerializer.Serialize(Values());
@@ -113,7 +107,6 @@ namespace UnityEngine
 		internal string m_text;
 
 		public string text { get { return m_text; } }
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(m_text); } }
 	}
 
 	/// <summary>

@@ -162,11 +162,6 @@ namespace UnityEngine
 			s_entries.RemoveAll(e => e.cancelled);
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string name)
-		{
-			return s_entries.Exists(e => !e.cancelled && ReferenceEquals(e.owner, owner) && (name == null || e.name == name));
-		}
-
 		internal static void Run()
 		{
 			foreach (Entry e in s_entries.ToArray())

@@ -30,7 +30,6 @@ namespace UnityEngine
 		private static readonly List<KeyValuePair<Object, float>> s_toDestroy = new List<KeyValuePair<Object, float>>();
 		private static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
 		internal static readonly Dictionary<string, Object> s_resources = new Dictionary<string, Object>();
-		private static string s_pendingLoad;
 		private static AsyncOperation s_asyncLoad;
 		private static string s_asyncName;
 		private static int s_asyncFrames;
@@ -103,7 +102,6 @@ namespace UnityEngine
 			s_toDestroy.Clear();
 			s_scenes.Clear();
 			s_resources.Clear();
-			s_pendingLoad = null;
 			s_asyncLoad = null;
 			loadedScene = null;
 			quitRequested = false;
@@ -156,12 +154,6 @@ namespace UnityEngine
 			DestroyDue();
 			Compact();
 			AsyncLoadStep();
-			if (s_pendingLoad != null)
-			{
-				string name = s_pendingLoad;
-				s_pendingLoad = null;
-				LoadScene(name);
-			}
 			Input.EndFrame();
 		}
 
@@ -174,7 +166,6 @@ namespace UnityEngine
 			Input.SetMouseButton(0, leftButton);
 		}
 		public static void SetKey(KeyCode key, bool down) { Input.SetKey(key, down); }
-		public static void SetTouches(params Touch[] touches) { Input.SetTouches(touches); }
 
 		/// <summary>What the last OnGUI pass drew, one line an item ("button \"Play\"", "textfield 0 \"abc\"" ...).</summary>
 		public static IList<string> guiItems { get { return GUI.LastPass.AsReadOnly(); } }
@@ -202,8 +193,6 @@ namespace UnityEngine
 		}
 
 		// ---- scenes ----
-
-		internal static void RequestLoad(string name) { s_pendingLoad = name; }
 
 		internal static AsyncOperation RequestLoadAsync(string name)
 		{

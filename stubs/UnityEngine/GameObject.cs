@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+	public enum PrimitiveType { Quad }
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
@@ -125,17 +125,6 @@ namespace UnityEngine
 			foreach (Transform child in m_transform.m_children) child.m_gameObject.Collect(list, includeInactive);
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_transform; t != null; t = t.m_parent)
-			{
-				if (!t.m_gameObject.activeInHierarchy) continue;
-				T c = t.m_gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
-
 		// Unity 4 shortcut properties.
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
@@ -153,22 +142,6 @@ namespace UnityEngine
 			{
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 			}
-		}
-
-		/// <summary>SendMessage to this object and all its active children.</summary>
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool any = false;
-			Broadcast(this, methodName, value, ref any);
-			if (!any && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-			}
-		}
-		private static void Broadcast(GameObject go, string methodName, object value, ref bool any)
-		{
-			if (Engine.Send(go, methodName, value)) any = true;
-			foreach (Transform child in go.m_transform.m_children.ToArray()) Broadcast(child.m_gameObject, methodName, value, ref any);
 		}
 
 		/// <summary>The first active object with the tag, in creation order.</summary>
@@ -204,22 +177,12 @@ namespace UnityEngine
 			return null;
 		}
 
-		/// <summary>A blank object of that name with a renderer, and a collider for the solid shapes (a box for the quad).</summary>
+		/// <summary>A blank object of that name with a renderer and a flat box collider (the quad's).</summary>
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{
 			GameObject go = new GameObject(type.ToString());
 			go.AddComponent<MeshRenderer>();
-			if (type == PrimitiveType.Sphere)
-			{
-				go.AddComponent<SphereCollider>();
-			}
-			else
-			{
-				BoxCollider box = go.AddComponent<BoxCollider>();
-				if (type == PrimitiveType.Quad) box.size = new Vector3(1f, 1f, 0f);
-				else if (type == PrimitiveType.Plane) box.size = new Vector3(10f, 0f, 10f);
-				else if (type != PrimitiveType.Cube) box.size = new Vector3(1f, 2f, 1f);
-			}
+			go.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0f);
 			return go;
 		}
 	}

@@ -14,14 +14,14 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// The host sets the state for the coming frame (Engine.SetMouse, Engine.SetKey, Engine.SetTouches); Down and Up
+	/// The host sets the state for the coming frame (Engine.SetMouse, Engine.SetKey); Down and Up
 	/// are true in the frame the state changed. "Fire1" is the left mouse button.
 	/// </summary>
 	public static class Input
 	{
 		private static readonly bool[] s_mouse = new bool[3], s_mousePrev = new bool[3], s_mouseNext = new bool[3];
 		private static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>(), s_keysPrev = new HashSet<KeyCode>(), s_keysNext = new HashSet<KeyCode>();
-		private static Touch[] s_touches = new Touch[0], s_touchesNext = new Touch[0];
+		private static readonly Touch[] s_touches = new Touch[0];
 		internal static Vector3 s_mousePositionNext;
 
 		public static Vector3 mousePosition { get; private set; }
@@ -31,8 +31,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return s_mouse[button] && !s_mousePrev[button]; }
 		public static bool GetMouseButtonUp(int button) { return !s_mouse[button] && s_mousePrev[button]; }
 
-		public static bool GetKey(KeyCode key) { return s_keys.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return s_keys.Contains(key) && !s_keysPrev.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return !s_keys.Contains(key) && s_keysPrev.Contains(key); }
 
 		public static bool GetButton(string buttonName) { return buttonName == "Fire1" && GetMouseButton(0); }
@@ -40,7 +38,6 @@ namespace UnityEngine
 
 		public static int touchCount { get { return s_touches.Length; } }
 		public static Touch GetTouch(int index) { return s_touches[index]; }
-		public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
 
 		internal static void SetMouseButton(int button, bool down) { s_mouseNext[button] = down; }
 		internal static void SetKey(KeyCode key, bool down)
@@ -48,7 +45,6 @@ namespace UnityEngine
 			if (down) s_keysNext.Add(key);
 			else s_keysNext.Remove(key);
 		}
-		internal static void SetTouches(Touch[] touches) { s_touchesNext = touches ?? new Touch[0]; }
 
 		internal static void BeginFrame()
 		{
@@ -56,7 +52,6 @@ namespace UnityEngine
 			for (int i = 0; i < 3; i++) s_mouse[i] = s_mouseNext[i];
 			s_keys.Clear();
 			s_keys.UnionWith(s_keysNext);
-			s_touches = s_touchesNext;
 		}
 
 		internal static void EndFrame()
@@ -72,7 +67,6 @@ namespace UnityEngine
 			s_keys.Clear();
 			s_keysPrev.Clear();
 			s_keysNext.Clear();
-			s_touches = s_touchesNext = new Touch[0];
 			s_mousePositionNext = Vector3.zero;
 			mousePosition = Vector3.zero;
 		}

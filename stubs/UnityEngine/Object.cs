@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
 	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
+	public enum HideFlags { HideAndDontSave = 13 }
 
 	/// <summary>
 	/// The base of everything the engine owns. A destroyed object compares equal to null (and is false), as in the engine.

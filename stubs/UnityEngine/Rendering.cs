@@ -79,11 +79,6 @@ namespace UnityEngine
 			}
 			set { sharedMaterial = value; m_ownMaterial = true; }
 		}
-		public Material[] materials
-		{
-			get { return (Material[])m_materials.Clone(); }
-			set { m_materials = (Material[])value.Clone(); }
-		}
 	}
 
 	public class MeshRenderer : Renderer { }
