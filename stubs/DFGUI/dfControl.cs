@@ -325,7 +325,6 @@ public abstract class dfControl : MonoBehaviour, IDFControlHost
 	/// <summary>Whether a tap can land on it (children are tried first either way).</summary>
 	public bool IsInteractive
 	{
-		get { return m_isInteractive; }
 		set { m_isInteractive = value; }
 	}
 

@@ -9,7 +9,6 @@ public class dfPanel : dfControl
 
 	internal bool AutoLayout
 	{
-		get { return m_autoLayout; }
 		set { m_autoLayout = value; PerformLayout(); }
 	}
 
@@ -37,7 +36,6 @@ public class dfScrollPanel : dfControl
 
 	internal bool AutoLayout
 	{
-		get { return m_autoLayout; }
 		set { m_autoLayout = value; PerformLayout(); }
 	}
 

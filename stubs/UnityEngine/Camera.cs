@@ -19,7 +19,6 @@ namespace UnityEngine
 		public float depth;
 		public int cullingMask = -1;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
-		[NonSerialized] private float m_aspect = -1f;
 
 		/// <summary>The enabled camera tagged "MainCamera" on an active object.</summary>
 		public static Camera main
@@ -53,11 +52,10 @@ namespace UnityEngine
 			get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
 		}
 
-		/// <summary>Width / height of the view, from the pixel rectangle unless set.</summary>
+		/// <summary>Width / height of the view, from the pixel rectangle.</summary>
 		public float aspect
 		{
-			get { return m_aspect > 0f ? m_aspect : pixelRect.width / pixelRect.height; }
-			set { m_aspect = value; }
+			get { return pixelRect.width / pixelRect.height; }
 		}
 
 		/// <summary>Half the view height at distance z.</summary>
@@ -118,8 +116,8 @@ namespace UnityEngine
 			m_direction = direction.normalized;
 		}
 
-		public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
-		public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
+		public Vector3 origin { get { return m_origin; } }
+		public Vector3 direction { get { return m_direction; } }
 	}
 
 	public struct RaycastHit

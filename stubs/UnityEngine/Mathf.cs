@@ -42,12 +42,10 @@ namespace UnityEngine
 	public static class Random
 	{
 		private static System.Random s_random = new System.Random(0);
-		private static int s_seed;
 
 		public static int seed
 		{
-			get { return s_seed; }
-			set { s_seed = value; s_random = new System.Random(value); }
+			set { s_random = new System.Random(value); }
 		}
 		/// <summary>0..1 inclusive.</summary>
 		public static float value { get { return (float)(s_random.Next(0, 16777217) / 16777216.0); } }
