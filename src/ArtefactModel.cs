@@ -787,7 +787,7 @@ public class ArtefactModel : BallModel {
 	/// <summary>
 	/// Candidate colours come from adjacent chain-building pieces, skipping other chameleons so
 	/// that they do not copy each other. With no candidates and isFree set, a random colour other
-	/// than avoidColorType is drawn. With candidates, the colour changes when isFree is set or when
+	/// than avoidColorType is drawn if another colour exists. With candidates, the colour changes when isFree is set or when
 	/// the current colour is not among them. Otherwise avoidColorType is returned unchanged.
 	/// </summary>
 	protected int FindNextChameleonColorType(BoardData boardData, BoardBalls boardBalls, int avoidColorType, bool isFree) {
@@ -806,7 +806,7 @@ public class ArtefactModel : BallModel {
 			}
 		}
 		if (avoidColorTypeList.Count == 0) {
-			if (isFree) {
+			if (isFree && (avoidColorType < 0 || boardData.parameters.numColors > 1)) {
 				while (newColorType == avoidColorType) {
 					newColorType = UnityEngine.Random.Range(0, boardData.parameters.numColors);
 				}
