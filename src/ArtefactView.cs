@@ -535,7 +535,7 @@ public class ArtefactView : BallView
 					delay = 0.0f;
 				}
 				
-				if(Quaternion.Angle(transform.rotation, m_endRotation) > 10.0f)
+				if(Quaternion.Angle(m_viewObject.transform.rotation, m_endRotation) > 10.0f)
 				{
 					LeanTween.rotateZ(m_viewObject, headAngle, 1.0f).setDelay(delay).setEase(LeanTweenType.easeOutExpo);
 				}
