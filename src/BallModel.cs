@@ -224,8 +224,8 @@ public class BallModel
 	}
 
 	/// <summary>
-	/// A wildcard matches only positive colour types on the other ball, while plain equality
-	/// accepts zero; negative types never match except wildcard to wildcard.
+	/// A wildcard matches any non-negative colour type on the other ball, as does plain equality;
+	/// negative types never match except wildcard to wildcard.
 	/// </summary>
 	public virtual bool IsEqualByColorType(BallModel bm)
 	{
@@ -233,8 +233,8 @@ public class BallModel
 		var bmHasAllColorTypes = bm.m_hasAllColorTypes;
 		// Two wildcards match each other whatever their stored colour types are.
 		return (m_colorType >= 0 && m_colorType == bmColorType) ||
-			(m_hasAllColorTypes && bmColorType > 0) ||
-			(bmHasAllColorTypes && m_colorType > 0) ||
+			(m_hasAllColorTypes && bmColorType >= 0) ||
+			(bmHasAllColorTypes && m_colorType >= 0) ||
 			(m_hasAllColorTypes && bmHasAllColorTypes);
 	}
 
