@@ -471,8 +471,8 @@ public class CellView : MonoBehaviour
 
 	public void DrawHighlightShape()
 	{
-		// A long highlight persists until the model flag clears. Each call while the flag is set
-		// adds another instance, and only the latest is kept in the field.
+		// A long highlight persists until the model flag clears. Calls while the flag is set
+		// keep the existing instance.
 		if (! m_model.highlightShapeLong && m_highlightShapeLong != null)
 		{
 			DestroyItem(ref m_highlightShapeLong);
@@ -487,7 +487,7 @@ public class CellView : MonoBehaviour
 				effect = highlightShapeEffectPrefab;
 			}
 
-			if (effect != null)
+			if (effect != null && m_highlightShapeLong == null)
 			{
 				GameObject useEffect = Instantiate(effect) as GameObject;
 				useEffect.transform.parent = transform;
