@@ -94,6 +94,7 @@ public class DBParseBackup
                 }
                 else
                 {
+                    m_backupObject = null;
                     serverBackup.SetDict(null);
                 }
             }
