@@ -190,7 +190,7 @@ public class DFBuy : MonoBehaviour
     public void Hide()
     {
         // Guards against a second fade-out and against a callback before Init has run.
-        if (m_isClosing || ! m_panel.IsVisible) return;
+        if (m_isClosing || m_panel == null || ! m_panel.IsVisible) return;
 
         // Closing without buying still notifies the caller, with success = false.
         ExecuteOnBoughtCallback();
