@@ -64,7 +64,7 @@ public class DFPanelGiveUp : MonoBehaviour {
     {
         if (m_panel.IsVisible)
         {
-            m_panel.Hide();
+            Hide();
         }
     }
 	

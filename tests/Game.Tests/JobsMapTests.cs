@@ -434,7 +434,15 @@ public class JobsMapTests
 		Run("wait 1");
 		if (move)
 		{
-			Run("click Game/PanelGiveUp/ButtonYes");
+			// Escape closes the give-up dialog and lets go of the input, so it opens again
+			Run("key Escape");
+			Run("wait 1");
+			Assert.False(IsShown("Game/PanelGiveUp"));
+			Assert.Equal("", Run("click Game/PanelBottomBarMain/PanelLeftMenu/ButtonMenu"));
+			Run("wait 1");
+			Assert.Equal("", Run("click Game/PanelBottomBarMain/PanelLeftMenu/SpriteBg/ButtonExit"));
+			Run("wait 1");
+			Assert.Equal("", Run("click Game/PanelGiveUp/ButtonYes"));
 		}
 		Run("wait 3");
 		Assert.True(MenuController.instance.isMapScreen);
