@@ -557,6 +557,7 @@ public class DFPanelInventory : MonoBehaviour
         }
         else
         {
+            LeanTween.cancel(m_panelSelectedInventory.gameObject);
             m_panelSelectedInventory.Opacity = 0;
             m_panelSelectedInventory.Show();
             LeanTween.value(m_panelSelectedInventory.gameObject, Helper.DFUpdateOpacity, 0, 1, 0.3f).setOnUpdateParam(m_panelSelectedInventory);
