@@ -116,9 +116,9 @@ public class DFPanelLoose: MonoBehaviour
 			m_buttonCloseRetry = m_windowRetry.Find<dfButton>(ButtonCloseRetry);
 
 			
-			// Hiding the panel here raises IsVisibleChanged again while m_isInitialized is still
-			// false; that nested InitControls call would repeat the lookups, but it finds hidden
-			// panels and adds no handlers yet.
+			// Hiding the panel here raises IsVisibleChanged again; m_isInitialized is already set
+			// at that point, so the nested InitControls call returns at once and adds no handlers.
+			m_isInitialized = true;
 			m_panel.IsVisible = false;
 			m_buttonEdit.IsVisible = false;
 			m_buttonRestart.IsVisible = false;
@@ -145,14 +145,16 @@ public class DFPanelLoose: MonoBehaviour
 			m_buttonGiveUp.Text = translations.Get ("LO_GIVE_UP");
 			m_buttonBuy.Text = translations.Get ("LO_BUY");
 			m_panelBuy.Find<dfLabel> (LabelMoves).Text = translations.Get ("LO_MOVES");
-
-			m_isInitialized = true;
 		}
 	}
 
 	void HandleIsVisibleChanged (dfControl control, bool value)
 	{
 		InitControls ();
+		if (value && !m_panel.IsVisible) {
+			m_panel.IsVisible = true;
+			return;
+		}
 		if (value) {
 			// Order matters: other dialogs close first, then this panel becomes modal, and only
 			// then is the loose window reset so a previous give-up does not leave the retry window
