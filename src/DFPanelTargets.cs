@@ -230,7 +230,7 @@ public class DFPanelTargets : MonoBehaviour
                     string sTarget = isRemainder ?
                         ((values.totalMonsters - values.totalMonstersToCatch).ToString() + "/" + values.totalMonsters) :
                         values.totalMonstersToCatch.ToString();
-                    bool green = isRemainder && values.totalMonsters == values.totalMonstersToCatch;
+                    bool green = isRemainder && values.totalMonstersToCatch == 0;
                     dfPanel point = MakeTargetPanel(ref startX, sTarget, green);
 
                     GameObject prefab = GetMonsterAvatarPrefab(bd);
