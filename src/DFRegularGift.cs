@@ -107,11 +107,12 @@ public class DFRegularGift : MonoBehaviour
         {
             m_panel.IsVisible = false;
             m_isClosing = false;
-            if(m_onCloseCallback != null)
+            Action callback = m_onCloseCallback;
+            if(callback != null)
             {
-                m_onCloseCallback();
-                // Cleared after running so a later close without a new Init grants nothing more.
+                // Cleared before running so a later close without a new Init grants nothing more.
                 m_onCloseCallback = null;
+                callback();
             }
         });
     }
