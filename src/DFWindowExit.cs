@@ -69,15 +69,19 @@ public class DFWindowExit : MonoBehaviour {
 		Init();
 
 		CommonSpace.instance.audioSound.Click();
-		m_mapController.mapEvents.ShowDialogBg(true);
 		if(m_mapController != null) {
+			m_mapController.mapEvents.ShowDialogBg(true);
 			m_mapController.EnableMap(false);
 		}
 		LeanTween.cancel(m_panel.gameObject);
 		// Pushed here and popped in Hide's completion callback, so every Show that reaches this
-		// line must be paired with a Hide.
-		dfGUIManager.PushModal(m_panel);
-		m_panel.Opacity = 0f;
+		// line must be paired with a Hide. A fading-out window keeps its modal entry.
+		if(m_isHiding) {
+			m_isHiding = false;
+		} else {
+			dfGUIManager.PushModal(m_panel);
+			m_panel.Opacity = 0f;
+		}
 		m_panel.Show();
 		LeanTween.value(m_panel.gameObject, Helper.DFUpdateOpacity, m_panel.Opacity, 1f, 0.5f).setOnUpdateParam(m_panel);
 	}
@@ -86,7 +90,9 @@ public class DFWindowExit : MonoBehaviour {
 		if(!m_panel.IsVisible) {
 			return;
 		}
-		m_mapController.mapEvents.ShowDialogBg(false);
+		if(m_mapController != null) {
+			m_mapController.mapEvents.ShowDialogBg(false);
+		}
 		CommonSpace.instance.audioSound.Click();
 		m_isHiding = true;
 		LeanTween.cancel(m_panel.gameObject);
