@@ -41,9 +41,11 @@ public class EditorCellModel
 
 	public EditorCellModel Clone()
 	{
-		// Source and target are not passed to the constructor, so a clone starts with both at 0.
+		// Source and target are not passed to the constructor, so they are copied after it.
 		EditorCellModel cm = new EditorCellModel(m_row, m_col, m_type, m_direction, m_spawnPoint, m_flag, m_plate, m_infoElement, m_cellShot.model);
 		cm.m_modifier = m_modifier;
+		cm.m_source = m_source;
+		cm.m_target = m_target;
 		cm.m_cellSwirl.active = m_cellSwirl.active;
 		return cm;
 	}
