@@ -32,8 +32,9 @@ public class Factory {
         GameObject obj = null;
 
         for (int i = m_objectPool.Count; i < count; ++i) {
-            // Pre-created objects stay active; SetActive(false) is called only in Return.
+            // Pre-created objects are deactivated, the same as objects pooled through Return.
             obj = UnityEngine.Object.Instantiate(m_prefab, Vector3.zero, m_prefab.transform.rotation) as GameObject;
+            obj.SetActive(false);
             m_objectPool.AddFirst(obj);
         }
     }
