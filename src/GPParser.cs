@@ -63,8 +63,10 @@ public class GPParser {
 			
 			// get URL to the face image
 			AndroidJavaObject jo = personBuffer.Call<AndroidJavaObject>("getImage");
-			string urlstr = jo.Call<string>("getUrl");
-			friend.pictureUrl = urlstr;
+			if (jo != null) {
+				string urlstr = jo.Call<string>("getUrl");
+				friend.pictureUrl = urlstr;
+			}
 			
 			// add entry to our bank,
 			m_friends.Add(friend);
