@@ -17,6 +17,7 @@ public class HintEvaluator {
 	public void Evaluate(out CellModel cellSrc, out CellModel cellDst) {
 		// Both outputs stay null when there are no slots or no move is found.
 		cellSrc = null; cellDst = null;
+		singleTargets = null;
 		BallModel[] slots = Balls.GetBallSlots();
 		if (slots == null) {
 			return;
@@ -272,8 +273,7 @@ public class HintEvaluator {
 	}
 	private bool FindSingleMove(IList<BallModel> colorballs, ref CellModel cellSrc, ref CellModel cellDst) {
 		bool hasmove = false;
-		// Built on the first call and then reused for every colour and every later Evaluate on
-		// this instance.
+		// Built on the first call and then reused for every colour within the same Evaluate.
 		if (singleTargets == null) {
 			singleTargets = new List<GamePos>();
 			for (int row = Board.rows - 1; row > -1; row--) {
