@@ -65,6 +65,12 @@ public class LevelMenu : MonoBehaviour {
                         !m_editableLevels && m_mainLevelNames == null) {
             // Cleared before reloading so one click on Refresh reloads only once.
             m_needRefresh = false;
+            if(gameData.type != m_type || gameData.kind != m_kind) {
+                m_editableLevelNames = null;
+                m_editableLevelLabels = null;
+                m_mainLevelNames = null;
+                m_mainLevelLabels = null;
+            }
             m_type = gameData.type;
             m_kind = gameData.kind;
 
