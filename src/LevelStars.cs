@@ -53,9 +53,9 @@ public class LevelStars : MonoBehaviour
 			return;
 
 		m_star1.SetActive(show);
-		m_star2.SetActive(show);
-		m_star3.SetActive(show);
-		m_star4.SetActive(show);
+		ShowStar(m_star2, show);
+		ShowStar(m_star3, show);
+		ShowStar(m_star4, show);
 	}
 
 	public void ShowStars(int count, int max)
