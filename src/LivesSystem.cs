@@ -179,6 +179,13 @@ public class LivesSystem : MonoBehaviour {
         if ((m_newLifeDate != DateTime.MinValue) && (GetSecToNewLife() <= 0)) {
             CommonSpace.instance.notifications.CancelLife();
             m_newLifeDate = DateTime.MinValue;
+            if (m_lives >= m_maxGrowingLives) {
+                Save();
+                if (isFireEvent) {
+                    OnLivesChanged();
+                }
+                return;
+            }
             ++m_lives;
             Save();
             if (isFireEvent) {
