@@ -827,6 +827,7 @@ public class MapController : MonoBehaviour
             if (m_needUpdateMap)
             {
                 m_needUpdateMap = false;
+                m_state = MapState.StartRoll;
                 UpdateMap();
             }
             ShowNearbyLevelNames();
