@@ -177,9 +177,9 @@ public class MapPlayList
     {
         bool isWasChanged = false;
         
-        // Shifts every later level back one checkpoint and blanks the last one. IndexOf gives -1
-        // for an unknown checkpoint, which makes the loop index the list at -1.
-        if( fullLevelName != null && fullLevelName.Length > 0 && ( !m_playList.ContainsKey(checkPointName) || m_playList[checkPointName] == fullLevelName ) ){
+        // Shifts every later level back one checkpoint and blanks the last one. Only a listed
+        // checkpoint that holds this level is deleted.
+        if( fullLevelName != null && fullLevelName.Length > 0 && ( m_playListKeys.Contains(checkPointName) && m_playList[checkPointName] == fullLevelName ) ){
             for( int i = m_playListKeys.IndexOf(checkPointName); i < m_playListKeys.Count; i++ ){
                 if( i+1 < m_playListKeys.Count ){
                     m_playList[ m_playListKeys[i] ] = m_playList[ m_playListKeys[i+1] ];
