@@ -317,7 +317,9 @@ public class MapPlayListNew
                 while( m_mapLevelNameSubstitutions.ContainsKey( fullLevelName ) ){
                     fullLevelName = m_mapLevelNameSubstitutions[fullLevelName];
                 }
-                m_mapLevelNameSubstitutions[fullLevelName] = newFullLevelName;
+                if( fullLevelName != newFullLevelName ){
+                    m_mapLevelNameSubstitutions[fullLevelName] = newFullLevelName;
+                }
             }
             else {
                 m_playList.Add( newFullLevelName );
