@@ -6,7 +6,7 @@ using Xunit;
 
 /// <summary>
 /// The level and tutorial editor in the booted game, driven as a player would: its IMGUI buttons and fields, taps on
-/// the editor board's cells and walls (GameScene's editor, /work/check/editor-scene.md).
+/// the editor board's cells and walls (GameScene's editor).
 /// </summary>
 [Collection("Engine")]
 public class EditorTests

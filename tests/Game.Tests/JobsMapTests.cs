@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The shell, the map and the services (jobs 2-9, 16 and 21-27) from the boot, through the host's commands: the splash,
+/// The shell, the map and the services from the boot, through the host's commands: the splash,
 /// the back key, pause and resume, the drum, playing from the map, the win dialog and the progress after a win, the intro,
 /// the code pad and the playlist editor, rubies, lives, gifts, sound, the cloud progress, the server backup and the
 /// analytics events.
@@ -95,7 +95,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job2_SplashBoot_DrawsLoading_ThenShowsTheMap()
+	public void SplashBoot_DrawsLoading_ThenShowsTheMap()
 	{
 		s_host = new GameHost(TextWriter.Null);
 		TestData.Fresh();
@@ -108,7 +108,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job3_BackKey_ClosesTheDialogFirst_LeavesTheGameForTheMap_AndOnTheMapAsksToQuit()
+	public void BackKey_ClosesTheDialogFirst_LeavesTheGameForTheMap_AndOnTheMapAsksToQuit()
 	{
 		Boot(true, () => Backup.instance.passedLevel = 1);
 		CommonSpace.instance.livesSystem.RemoveLives(false);
@@ -136,7 +136,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job4_PauseCommitsTheSave_AndResumeOffersTheGiftThatFellDue()
+	public void PauseCommitsTheSave_AndResumeOffersTheGiftThatFellDue()
 	{
 		DateTime due = DateTime.UtcNow.AddSeconds(1.5);
 		long start = new DateTime(2014, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks;
@@ -156,7 +156,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job5_DraggingTurnsTheDrum_AndTheLapLabelFollows()
+	public void DraggingTurnsTheDrum_AndTheLapLabelFollows()
 	{
 		Boot(true, () => Backup.instance.passedLevel = 1);
 		Assert.Contains("point_2 level 2 current", Run("show"));
@@ -172,7 +172,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job6_TapOnAnOpenPointPlaysIt_ALockedOneDoesNothing_AndWithoutLivesTheRefusedPurchaseKeepsTheMap()
+	public void TapOnAnOpenPointPlaysIt_ALockedOneDoesNothing_AndWithoutLivesTheRefusedPurchaseKeepsTheMap()
 	{
 		Boot(true, () => Backup.instance.passedLevel = 1);
 		Run("drag 240 250 240 600");
@@ -208,7 +208,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job7_AfterAWin_TheNextLevelIsCurrent_AndTheWizardStandsOnIt()
+	public void AfterAWin_TheNextLevelIsCurrent_AndTheWizardStandsOnIt()
 	{
 		WinTutorialLevel1();
 		Run("click Game/PanelWin/ButtonMap");
@@ -222,7 +222,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job8_FirstRun_ShowsTheIntroPages_AndPlaysLevel1AfterTheLast()
+	public void FirstRun_ShowsTheIntroPages_AndPlaysLevel1AfterTheLast()
 	{
 		Boot(true, null);
 		string[] pages = new BoardDataAsset(GameType.Shapes, GameKind.Survival).LoadMapIntro();
@@ -258,7 +258,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job9_CornerTaps_OpenTheCodePad_AWrongCodeDoesNothing_AndTheResetCodeClearsProgress()
+	public void CornerTaps_OpenTheCodePad_AWrongCodeDoesNothing_AndTheResetCodeClearsProgress()
 	{
 		Boot(true, () => Backup.instance.passedLevel = 3);
 		Run("tap 10 795");
@@ -294,7 +294,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job9_PlayListEditor_BehindTheGate_InsertsAndDeletes_AndCancelKeepsThePlayList()
+	public void PlayListEditor_BehindTheGate_InsertsAndDeletes_AndCancelKeepsThePlayList()
 	{
 		Boot(true, () => Backup.instance.passedLevel = 1);
 		// the editable files' folder, as BoardDataFile finds it
@@ -354,7 +354,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job16_TheWinShowsLevelScoreAndBest_TheFrontierGivesItsBooster_AndNextOpensTheNextLevel()
+	public void TheWinShowsLevelScoreAndBest_TheFrontierGivesItsBooster_AndNextOpensTheNextLevel()
 	{
 		WinTutorialLevel1();
 		Assert.Equal("Level 1", Find("Game/PanelWin/LabelName").GetComponent<dfLabel>().Text);
@@ -368,7 +368,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job21_TheScoreBarMarksTheRubiesLeft_AndAfterTheWinTheMapShowsTheBestAndTheFreeOnes()
+	public void TheScoreBarMarksTheRubiesLeft_AndAfterTheWinTheMapShowsTheBestAndTheFreeOnes()
 	{
 		WinTutorialLevel1();
 		Assert.False(IsShown("Game/ProgressScore/Star3"));
@@ -449,7 +449,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job22_GivingUpAfterAMoveCostsALife_LeavingBeforeOneDoesNot_AndTheLastOneSchedulesANotification()
+	public void GivingUpAfterAMoveCostsALife_LeavingBeforeOneDoesNot_AndTheLastOneSchedulesANotification()
 	{
 		Boot(true, () => {
 			Backup.instance.passedLevel = 1;
@@ -466,7 +466,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job23_ADueGift_GivesThreeOfItsBooster_AndStartsTheNextWait()
+	public void ADueGift_GivesThreeOfItsBooster_AndStartsTheNextWait()
 	{
 		Boot(true, () => {
 			Backup.instance.passedLevel = 3;
@@ -485,7 +485,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job24_MusicAndSoundOff_AreKeptInTheSave_AndShownAtTheNextBoot()
+	public void MusicAndSoundOff_AreKeptInTheSave_AndShownAtTheNextBoot()
 	{
 		Boot(true, () => Backup.instance.passedLevel = 1);
 		Run("click MapMenu/PanelBottomBarMain/PanelLeftMenu/ButtonMenu");
@@ -505,7 +505,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job25_SignedIn_TheProgressGoesToTheServer_AndAnotherDeviceAdoptsIt()
+	public void SignedIn_TheProgressGoesToTheServer_AndAnotherDeviceAdoptsIt()
 	{
 		string player = Environment.GetEnvironmentVariable("GAME_PLAYER");
 		try
@@ -547,7 +547,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job27_TheFirstPlayOfTheTutorial_SendsItsFunnelEvents_AndOneWinIsReportedOnce()
+	public void TheFirstPlayOfTheTutorial_SendsItsFunnelEvents_AndOneWinIsReportedOnce()
 	{
 		WinTutorialLevel1();
 		string log = s_log.ToString();
@@ -560,7 +560,7 @@ public class JobsMapTests
 	}
 
 	[Fact]
-	public void Job26_APauseBacksTheSaveUpOnTheServer_AndANewDeviceBootsIntoIt()
+	public void APauseBacksTheSaveUpOnTheServer_AndANewDeviceBootsIntoIt()
 	{
 		Boot(true, () => Backup.instance.passedLevel = 3);
 		Run("pause");

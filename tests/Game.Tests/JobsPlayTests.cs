@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Playing a level (jobs 10-20) from the map through the host's commands, as a player would: the intro, moves by tap
+/// Playing a level from the map through the host's commands, as a player would: the intro, moves by tap
 /// and drag, a kind's win, pieces acting on the opponent's turn, a booster from the bar, the hint and help mode, the
 /// loss dialog, resuming a saved level and the level-3 tutorial. Boards made for a job are opened as a map game's save.
 /// </summary>
@@ -139,7 +139,7 @@ public class JobsPlayTests
 	}
 
 	[Fact]
-	public void Job10_LevelStart_TheIntroShowsTheTargets_AndPlayBuildsTheLevelFilesBoard()
+	public void LevelStart_TheIntroShowsTheTargets_AndPlayBuildsTheLevelFilesBoard()
 	{
 		Boot(true, 1);
 		Run("click MapMenu/ButtonPlay");
@@ -160,7 +160,7 @@ public class JobsPlayTests
 	}
 
 	[Fact]
-	public void Job11_AWalledInCellGetsNoPath_ADragMakesAChain_AndAMoveWithoutOneLetsTheOpponentAdd()
+	public void AWalledInCellGetsNoPath_ADragMakesAChain_AndAMoveWithoutOneLetsTheOpponentAdd()
 	{
 		Boot(true, 3);
 		PlaySaved(2, "type=Lines\nkind=Survival\nrows=3\ncols=5\nrow=11111\nrow=11111\nrow=11111\nwall=0/4/1/0\nwall=1/4/0/1\n"
@@ -188,7 +188,7 @@ public class JobsPlayTests
 	}
 
 	[Fact]
-	public void Job12_APlatesLevelOnAShapesBoard_IsWonWhenAChainPicksItsPlate()
+	public void APlatesLevelOnAShapesBoard_IsWonWhenAChainPicksItsPlate()
 	{
 		Boot(true, 3);
 		PlaySaved(2, "type=Shapes\nkind=Plates\nrows=3\ncols=3\nrow=111\nrow=111\nrow=111\ncell=0/2/None/0/0/1/0/0/0\n"
@@ -204,7 +204,7 @@ public class JobsPlayTests
 	}
 
 	[Fact]
-	public void Job13_PiecesActOnTheOpponentsTurn_IceMeltsAfterThreeMoves_ADiggerWalks()
+	public void PiecesActOnTheOpponentsTurn_IceMeltsAfterThreeMoves_ADiggerWalks()
 	{
 		Boot(true, 3);
 		PlaySaved(2, "type=Lines\nkind=Terminator\nrows=5\ncols=5\nrow=11111\nrow=11111\nrow=11111\nrow=11111\nrow=11111\n"
@@ -224,7 +224,7 @@ public class JobsPlayTests
 	}
 
 	[Fact]
-	public void Job14_TheBombFromTheBar_BlowsUpAroundACell_TheTileCountDrops_AndAtZeroTheBuyIsRefused()
+	public void TheBombFromTheBar_BlowsUpAroundACell_TheTileCountDrops_AndAtZeroTheBuyIsRefused()
 	{
 		Boot(true, 3);
 		Inventory.instance.AddAndSave(InventoryType.Bomb, 1, true);
@@ -252,7 +252,7 @@ public class JobsPlayTests
 	}
 
 	[Fact]
-	public void Job15_TheHintShowsAfterThreeIdleSeconds_AndInHelpModeATapShowsTheHelpText()
+	public void TheHintShowsAfterThreeIdleSeconds_AndInHelpModeATapShowsTheHelpText()
 	{
 		Boot(true, 1);
 		PlayCurrent();
@@ -276,7 +276,7 @@ public class JobsPlayTests
 	}
 
 	[Fact]
-	public void Job17_Loss_TheContinueIsRefused_GiveUpOpensRetry_AndRetrySpendsALifeAndStartsAgain()
+	public void Loss_TheContinueIsRefused_GiveUpOpensRetry_AndRetrySpendsALifeAndStartsAgain()
 	{
 		Boot(true, 3);
 		PlaySaved(2, "type=Lines\nkind=Survival\nrows=3\ncols=3\nrow=111\nrow=111\nrow=111\n"
@@ -305,7 +305,7 @@ public class JobsPlayTests
 	}
 
 	[Fact]
-	public void Job19_ALevelLeftInProgress_ComesBackAsItWasAfterARestart()
+	public void ALevelLeftInProgress_ComesBackAsItWasAfterARestart()
 	{
 		Boot(true, 1);
 		PlayCurrent();
@@ -326,7 +326,7 @@ public class JobsPlayTests
 	}
 
 	[Fact]
-	public void Job20_TheLevel3Tutorial_MaskAndContinue_ABoosterPick_AndForcedMovesWinIt()
+	public void TheLevel3Tutorial_MaskAndContinue_ABoosterPick_AndForcedMovesWinIt()
 	{
 		Boot(true, 2);
 		Run("click MapMenu/ButtonPlay");

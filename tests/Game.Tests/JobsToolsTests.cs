@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The developer screens behind the full-version gate (jobs 28-31), each entered the way the gate's code calls it: the
+/// The developer screens behind the full-version gate, each entered the way the gate's code calls it: the
 /// levels menu (lists, filter, open, continue), the editor's rename, copy and load, the edit of the board on the screen,
 /// a tutorial made in the editor played back, and the main menu and the shop.
 /// </summary>
