@@ -961,7 +961,7 @@ public class ArtefactView : BallView
 
     protected override void EffectBeforeDelete()
     {
-        if (m_deleteTime < 0.0f && m_model.isWizard && m_model.deleted && !m_hammer && !m_lightning && !m_bomb)
+        if (m_deleteTime < 0.0f && m_model != null && m_model.isWizard && m_model.deleted && !m_hammer && !m_lightning && !m_bomb)
         {
             EffectWizardAttack();
         }

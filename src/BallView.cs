@@ -161,9 +161,9 @@ public class BallView : MonoBehaviour {
                 m_viewObject.animation.Play();
             }
 
-            // Every increment here must be matched by a decrement in StopAnimation or
-            // ForceStopAnimation, otherwise the shared cap fills up and idle animations stop for
-            // the whole board.
+            // Every increment here must be matched by a decrement in StopAnimation,
+            // ForceStopAnimation or DestroyThis, otherwise the shared cap fills up and idle
+            // animations stop for the whole board.
             ++s_animationCount;
         }
     }
@@ -411,6 +411,7 @@ public class BallView : MonoBehaviour {
         m_nextAnimationTime = float.MaxValue;
         if ( m_viewObject != null ) {
             m_viewObject.transform.parent = null;
+            --s_animationCount;
         }
         if ( m_viewObjectStatic != null ) {
             m_viewObjectStatic.transform.parent = null;
@@ -882,8 +883,11 @@ public class BallView : MonoBehaviour {
 
     public void Delete() {
         // Clearing the model leaves Update to run the plain delete effect, since the collected and
-        // in-figure branches need a model.
+        // in-figure branches need a model. The select and invisible effects need it as well, so
+        // their timers stop here.
         m_isDeleted = true;
+        m_selectTime = -1f;
+        m_invisibleTime = -1f;
         m_model = null;
     }
 

@@ -362,6 +362,31 @@ public class BoardBallsTests
 		Assert.True(balls.GetBallModel(2, 4).invisible);
 	}
 
+	/// <summary>The balls that hold an idle or select animation.</summary>
+	static List<BallModel> Animated(BoardBalls balls)
+	{
+		List<BallModel> animated = new List<BallModel>();
+		foreach (BallModel bm in balls.GetBallSlots())
+		{
+			if (bm != null && bm.view.GetComponentInChildren<Animation>() != null)
+				animated.Add(bm);
+		}
+		return animated;
+	}
+
+	[Fact]
+	public void IdleAnimations_AreCappedAtFive_AndAHammeredOneGivesItsPlaceUp()
+	{
+		BootToMap();
+		BoardBalls balls = Play(Terminator, Saved(Ball(0, 0, 0), Ball(0, 2, 1), Ball(0, 4, 2), Ball(2, 0, 0), Ball(2, 2, 1), Ball(4, 4, 2)));
+		s_host.Execute("wait 42");
+		Assert.Equal(5, Animated(balls).Count);
+		UseOnBall(balls, InventoryType.Hammer, Animated(balls)[0].row, Animated(balls)[0].col);
+		Assert.Equal(5, CountBalls(balls));
+		s_host.Execute("wait 42");
+		Assert.Equal(5, Animated(balls).Count);
+	}
+
 	[Fact]
 	public void CellBoosters_Flag_Reducer()
 	{
