@@ -82,9 +82,8 @@ public class BoardDataFile
         protected string FindBaseDirName()
         {
             // Resolved once and cached. The folder is the external storage root plus "ColorLines",
-            // created on first use. If it still does not exist after Create, the app's
-            // persistentDataPath is used instead, so every path built below shares one root for
-            // the life of this object.
+            // created on first use. If it cannot be created, the app's persistentDataPath is used
+            // instead, so every path built below shares one root for the life of this object.
             if (m_baseDirName == null)
             {
                 var jc1 = new AndroidJavaClass("android.os.Environment");
@@ -93,7 +92,15 @@ public class BoardDataFile
                 var dir = new DirectoryInfo(Path.Combine(path, "ColorLines"));
                 if (!dir.Exists)
                 {
-                    dir.Create();
+                    try
+                    {
+                        dir.Create();
+                        dir.Refresh();
+                    }
+                    catch (System.Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
                 }
                 if (dir.Exists)
                 {

@@ -13,9 +13,9 @@ public class EditorTests
 {
 	static GameHost s_host;
 
-	static void OpenEditor()
+	static void OpenEditor(Action setup = null)
 	{
-		s_host = TestData.BootToMap(TextWriter.Null);
+		s_host = TestData.BootToMap(TextWriter.Null, true, setup);
 		MenuController.instance.ShowEditor(false);
 		Engine.RunFrames(2);
 	}
@@ -78,7 +78,12 @@ public class EditorTests
 	[Fact]
 	public void LevelMadeInTheEditor_IsSavedReadBackEqual_AndPlays()
 	{
-		OpenEditor();
+		// external storage that cannot be written (a file where the folder would be): the app's folder is used
+		OpenEditor(() =>
+		{
+			Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "sdcard"));
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "sdcard", "ColorLines"), "");
+		});
 		string name = "edit" + Guid.NewGuid().ToString("N").Substring(0, 8);
 		// ROWS 9 -> 6, then COLS (still 9) -> 5
 		Gui("9");
@@ -116,6 +121,7 @@ public class EditorTests
 		GameData menu = Settings.instance.GetMenuData();
 		BoardDataFile file = new BoardDataFile(menu.type, menu.kind);
 		Assert.True(file.LoadBoardData(name));
+		Assert.StartsWith(Application.persistentDataPath + "/bd/", file.GetBoardDataDir());
 		BoardData back = file.boardData;
 		Assert.Equal(Editor.boardData.GetString(), back.GetString());
 		Assert.True(back.GetCell(0, 0).IsHole());
