@@ -302,8 +302,8 @@ public class MapPlayListNew
             return isWasChanged;
         }
 
-        // The new name is detached from wherever it was before, as a main entry or chain head, so
-        // it appears once.
+        // The new name is detached from wherever it was before, as a main entry or a substitute,
+        // so it appears once.
         Remove(newFullLevelName);
 
         if( fullLevelName == null || fullLevelName.Length == 0 ){
@@ -422,8 +422,8 @@ public class MapPlayListNew
     }
 
     /// <summary>
-    /// For a main entry, removes it with its chain. For any other name, only drops the chain that
-    /// starts from it.
+    /// For a main entry, removes it with its chain. A substitute is taken out of its chain: the
+    /// level before it is linked to the one after it.
     /// </summary>
     private bool Remove( string fullLevelName )
     {
@@ -434,7 +434,20 @@ public class MapPlayListNew
                 RemoveSubstChain( fullLevelName );
                 return true;
             }
-            return RemoveSubstChain( fullLevelName );
+            foreach( string name in new List<string>( m_mapLevelNameSubstitutions.Keys ) ){
+                if( m_mapLevelNameSubstitutions[name] == fullLevelName ){
+                    string next;
+                    if( m_mapLevelNameSubstitutions.TryGetValue( fullLevelName, out next ) ){
+                        m_mapLevelNameSubstitutions[name] = next;
+                        m_mapLevelNameSubstitutions.Remove( fullLevelName );
+                    }
+                    else {
+                        m_mapLevelNameSubstitutions.Remove( name );
+                    }
+                    return true;
+                }
+            }
+            return false;
         }
 
         return false;

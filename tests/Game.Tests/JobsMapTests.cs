@@ -307,7 +307,8 @@ public class JobsMapTests
 			File.WriteAllText(Path.Combine(root, "bd", "SS", name + ".txt"), level);
 		}
 		string playList = Path.Combine(root, "map", "playlist.txt");
-		File.WriteAllText(playList, "SS/e1\nSS/e2\n");
+		// e3 a substitute of e1, so inserting it moves it out of e1's chain
+		File.WriteAllText(playList, "SS/e1>SS/e3\nSS/e2\n");
 		// what the gate calls (DFMapEvents.OnCodeChanged), then the editable map from the edit toolbar
 		Settings.isFullVersion = true;
 		MenuController.instance.UpdateFPSLabel();
@@ -327,11 +328,11 @@ public class JobsMapTests
 		Run("wait 1");
 		Gui("Delete");
 		Gui("Cancel");
-		Assert.Equal("SS/e1\nSS/e2\n", File.ReadAllText(playList));
+		Assert.Equal("SS/e1>SS/e3\nSS/e2\n", File.ReadAllText(playList));
 		Gui("Insert");
 		Gui("Shapes Survival");
 		Assert.Contains("button \"~ SS/e1\"", Run("show"));
-		Gui("SS/e3");
+		Gui("~ SS/e3");
 		Run("wait 1");
 		Assert.Equal("SS/e1\nSS/e3\nSS/e2", File.ReadAllText(playList).Replace("\r", "").Trim());
 
