@@ -144,9 +144,10 @@ public class FBFriendParser : FriendParser
           IDictionary<string, object> jsonObject = protoScore as IDictionary<string, object>;
           if (jsonObject != null && jsonObject.ContainsKey(SCORE_FB_USER_KEY))
           {
-            // A non-string user value gives a null uid; it is passed to FindFriend and
-            // CreateAndAddFriend unchanged.
-            string uid = jsonObject[SCORE_FB_USER_KEY] as string;
+            // The user value is an object holding the friend's id and name; one without an id
+            // gives a null uid, which is passed to FindFriend and CreateAndAddFriend unchanged.
+            IDictionary<string, object> user = jsonObject[SCORE_FB_USER_KEY] as IDictionary<string, object>;
+            string uid = (user != null && user.ContainsKey(SCORE_FB_ID_KEY)) ? user[SCORE_FB_ID_KEY].ToString() : null;
             Friend friend = storage.FindFriend(uid);
             if (friend == null)
             {
