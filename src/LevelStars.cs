@@ -47,9 +47,8 @@ public class LevelStars : MonoBehaviour
 		if(!m_isInitialized)
 			Init();
 
-		// Star1 acts as the marker for the whole group: without it nothing is toggled, and its
-		// current state stands in for all four.
-		if(m_star1 == null || m_star1.activeSelf == show)
+		// Star1 acts as the marker for the whole group: without it nothing is toggled.
+		if(m_star1 == null)
 			return;
 
 		m_star1.SetActive(show);
